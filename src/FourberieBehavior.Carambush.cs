@@ -253,6 +253,30 @@ namespace Fourberie
 			campaignGameSystemStarter.AddGameMenu("town_carambushsub2", "", carambush_after_fight_init, GameOverlays.MenuOverlayType.SettlementWithBoth);
 		}
 
+		private void CarambushFight()
+		{
+			_processchck = true;
+			int wallLevel = Settlement.CurrentSettlement.Town.GetWallLevel();
+			MobileParty carambushParty = MBObjectManager.Instance.CreateObject<MobileParty>("town_encounter_carambush_party");
+			carambushParty.InitializeMobileParty(new TroopRoster(carambushParty.Party), new TroopRoster(carambushParty.Party), Settlement.CurrentSettlement.GatePosition, 1f, 0f);
+			carambushParty.SetCustomName(new TextObject(Settlement.CurrentSettlement.Name + "'s convoy"));
+			carambushParty.MemberRoster.AddToCounts(CharacterObject.All.FirstOrDefault(t => t.StringId == "mercenary_4"), wallLevel + 1);
+			carambushParty.MemberRoster.AddToCounts(CharacterObject.All.FirstOrDefault(t => t.StringId == "mercenary_7"), wallLevel + 1);
+			_FourbParty = carambushParty;
+			carambushParty.IsVisible = false;
+			EnterSettlementAction.ApplyForParty(carambushParty, Settlement.CurrentSettlement);
+			TroopCutCopy();
+			PartyBase.MainParty.MemberRoster.RemoveIf((TroopRosterElement t) => !t.Character.IsPlayerCharacter);
+			int thugs = _getsomehelp ? 2 * (wallLevel + 1) : wallLevel + 1;
+			PartyBase.MainParty.MemberRoster.AddToCounts(CharacterObject.All.FirstOrDefault(t => t.StringId == "gangster_1"), thugs);
+			PlayerEncounter.RestartPlayerEncounter(PartyBase.MainParty, carambushParty.Party, false);
+			GameMenu.ActivateGameMenu("town_carambushsub2");
+			_isReadyToBeFinalized = true;
+			PlayerEncounter.Current.ForceAlleyFight = true;
+			PlayerEncounter.StartBattle();
+			CampaignMission.OpenAlleyFightMission(Settlement.CurrentSettlement.LocationComplex.GetLocationWithId("center").GetSceneName(wallLevel), wallLevel);
+		}
+
 		private void carambush_after_fight_init(MenuCallbackArgs args)
 		{
 			if (_isReadyToBeFinalized)

@@ -99,7 +99,7 @@ namespace Fourberie
         }
 
 
-        private static bool BackCondition(MenuCallbackArgs args)
+        private bool BackCondition(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Leave;
             return true;

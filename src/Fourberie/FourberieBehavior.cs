@@ -34,8 +34,6 @@ namespace Fourberie
         private Equipment _equipbckup;
         [SaveableFieldAttribute(3925)]
         private Equipment _equipbckup2;
-        [SaveableFieldAttribute(3921)]
-        private List<TroopRosterElement> _playerTroopsF;  // troop roster copying
         [SaveableFieldAttribute(3927)]
         private Village _extovillage;
         [SaveableFieldAttribute(3928)]
@@ -76,6 +74,7 @@ namespace Fourberie
             this.MenuRobF(campaignGameStarter);
             this.MenuCarambushF(campaignGameStarter);
             this.MenuDomiF(campaignGameStarter);
+            this.MenuSabotageF(campaignGameStarter);
             this.MenuSabotage2F(campaignGameStarter);
             this.MenuPlotF(campaignGameStarter);
             this.MenuScanF(campaignGameStarter);

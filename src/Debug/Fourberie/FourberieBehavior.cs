@@ -111,7 +111,7 @@ namespace Fourberie
 
         private void MenuRobF(CampaignGameStarter campaignGameSystemStarter)
         {
-          campaignGameSystemStarter.AddGameMenuOption("town_fourberie", "town_visitrob", "{=FoRob01}Robbery", ActionRob_cond, (MenuCallbackArgs _) =>
+          campaignGameSystemStarter.AddGameMenuOption("town_fourberie", "town_visitrob", "{=FoRob01}Robbery", ActionRob_cond, (MenuCallbackArgs args) =>
             {
                 townrobtiming.Remove(Settlement.CurrentSettlement.Town);
                 Settlement robCastle = SettlementHelper.FindRandomSettlement((Settlement x) => x.IsTown && x.OwnerClan != Hero.MainHero.Clan && !(Campaign.Current.Models.MapDistanceModel.GetDistance(x, Settlement.CurrentSettlement, 5f, out _)) && (Campaign.Current.Models.MapDistanceModel.GetDistance(x, Settlement.CurrentSettlement, 150f, out _)));
