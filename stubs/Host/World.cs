@@ -53,6 +53,8 @@ namespace Host
             Troop("gangster_1", neutral, 11, Occupation.Gangster);
             Troop("looter", looters, 1, Occupation.Bandit);
             Troop("forest_bandit", looters, 16, Occupation.Bandit);
+            Troop("sea_raider", looters, 16, Occupation.Bandit);
+            Troop("legion_of_the_betrayed_tier_2", empire, 11, Occupation.Mercenary);
             Troop("forest_bandit_raider", looters, 21, Occupation.Bandit);
             Troop("forest_bandit_boss", looters, 26, Occupation.Bandit);
             foreach (var (culture, prefix, minor) in new[] { (empire, "imperial", "eleftheroi"), (vlandia, "vlandian", "brotherhood_of_woods") })
