@@ -94,6 +94,9 @@ namespace Host
             companion.CharacterObject = Troop("companion_1", empire, 10, Occupation.Wanderer);
             companion.CharacterObject.HeroObject = companion;
             meroc.Leader = Hero("lord_vlandia_1", "Derthert dey Meroc", meroc, Occupation.Lord, 0);
+            Hero captive = Hero("lord_vlandia_2", "Erchembald dey Meroc", meroc, Occupation.Lord, 0);
+            captive.CharacterObject = Troop("lord_vlandia_2", vlandia, 18, Occupation.Lord);
+            captive.CharacterObject.HeroObject = captive;
 
             MobileParty mainParty = new MobileParty { StringId = "main_party" };
             mainParty.SetCustomName(new TextObject("Ragnar's party"));
@@ -101,6 +104,7 @@ namespace Host
             mainParty.MemberRoster.AddToCounts(companion.CharacterObject, 1);
             mainParty.MemberRoster.AddToCounts(CharacterObject.Find("imperial_recruit"), 12);
             mainParty.PrisonRoster.AddToCounts(CharacterObject.Find("looter"), 60);
+            mainParty.PrisonRoster.AddToCounts(captive.CharacterObject, 1);
             mainParty.ItemRoster.AddToCounts(MBObjectManager.Instance.GetObject<ItemObject>("grain"), 10);
             player.PartyBelongedTo = companion.PartyBelongedTo = mainParty;
             campaign.MainHero = player;
@@ -118,12 +122,13 @@ namespace Host
             Notable(myzea, "Tolgus the Fence", Occupation.GangLeader, 150, 0);
             Notable(myzea, "Phenos", Occupation.Merchant, 80, 0);
             Goods(myzea, "grain", 40, "jewelled_crown", 1);
+            Village("akkalat", "Akkalat", myzea, new Vec2(70, 10), 250);
 
-            Settlement pravend = Town("pravend", "Pravend", vlandia, meroc, new Vec2(300, 0), 5000, 30, 60, 3);
+            Settlement pravend = Town("pravend", "Pravend", vlandia, meroc, new Vec2(200, 0), 5000, 30, 60, 3);
             Notable(pravend, "Bruno the Hook", Occupation.GangLeader, 180, 12);
             Notable(pravend, "Aldric", Occupation.Merchant, 90, 0);
             Goods(pravend, "grain", 60, "imperial_sword", 3);
-            Village("hertogea", "Hertogea", pravend, new Vec2(290, 10), 400);
+            Village("hertogea", "Hertogea", pravend, new Vec2(190, 10), 400);
 
             Settlement hideout = new Settlement { StringId = "hideout_forest_1", Name = new TextObject("Forest hideout"), Culture = looters, OwnerClan = banditClan, GatePosition = new Vec2(20, 20) };
             campaign.Settlements.Add(hideout);

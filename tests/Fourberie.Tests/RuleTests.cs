@@ -35,16 +35,19 @@ namespace Fourberie.Tests
             Assert.Equal("town_fourberie2", Menu);
         }
 
-        [Fact]
-        public void A_deal_of_fewer_than_five_prisoners_gives_them_back()
+        [Theory]
+        [InlineData(4, 0, "You need minimum 5 prisoners to start a deal. Nobles are not accepted.")]
+        [InlineData(10, 1, "Noble prisoners are not accepted.")]
+        public void A_deal_of_fewer_than_five_prisoners_or_with_a_noble_gives_them_back(int looters, int nobles, string refusal)
         {
             Go("hideout_forest_1");
             Option("Fourberie");
             Option("Make a villainy deal");
-            Game.Screen.Give("looter", 4);
+            Game.Screen.Give("looter", looters);
+            Game.Screen.Give("lord_vlandia_2", nobles);
             Option("Yeah");
-            Assert.Equal("Not really", Inquiry);
-            Assert.Equal(60, MobileParty.MainParty.PrisonRoster.TotalManCount);
+            Assert.Equal(refusal, TaleWorlds.CampaignSystem.Conversation.Inquiries.Pending.Text);
+            Assert.Equal(61, MobileParty.MainParty.PrisonRoster.TotalManCount);
             Assert.Equal(0, Villainy);
         }
 

@@ -30,7 +30,7 @@ namespace Fourberie.Tests
             Option("Yeah");
             Assert.Equal(12, Villainy);
             Assert.Equal("You got 12 points", LastMessage);
-            Assert.Equal(0, MobileParty.MainParty.PrisonRoster.TotalManCount);
+            Assert.Equal(1, MobileParty.MainParty.PrisonRoster.TotalManCount);
 
             Option("Recruit 5 bandits");
             Answer(true);
