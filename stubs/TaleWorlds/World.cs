@@ -46,7 +46,7 @@ namespace TaleWorlds.CampaignSystem
         public float MainHeroCrimeRating { get; set; }
         public IFaction MapFaction => Kingdom != null ? Kingdom : (IFaction)this;
 
-        public bool IsAtWarWith(IFaction other) => Kingdom != null ? Kingdom.IsAtWarWith(other) : Campaign.Current.Wars.Any(w => w.Item1 == this && w.Item2 == other.MapFaction || w.Item2 == this && w.Item1 == other.MapFaction);
+        public bool IsAtWarWith(IFaction other) => Campaign.Current.Wars.Any(w => w.Item1 == MapFaction && w.Item2 == other.MapFaction || w.Item2 == MapFaction && w.Item1 == other.MapFaction);
     }
 
     public class Hero : MBObjectBase

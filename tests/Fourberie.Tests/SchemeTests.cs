@@ -75,10 +75,8 @@ namespace Fourberie.Tests
             Assert.Null(Settlement.CurrentSettlement);
         }
 
-        [Fact]
-        public void J8_robbery_in_the_named_town_opens_the_big_chest()
+        private void RobInMyzea()
         {
-            int gold = Player.Gold;
             Go("epicrotea");
             Option("Fourberie");
             Option("Robbery");
@@ -89,6 +87,13 @@ namespace Fourberie.Tests
             Option("Meet your contact");
             Wait(4);
             Option("Attack!");
+        }
+
+        [Fact]
+        public void J8_robbery_in_the_named_town_opens_the_big_chest()
+        {
+            int gold = Player.Gold;
+            RobInMyzea();
             Assert.Equal("peasant_hammer_2_t1", Weapon);
             Fight(true);
             Option("Great!");
@@ -104,15 +109,7 @@ namespace Fourberie.Tests
         public void J8_lost_robbery_costs_4000()
         {
             int gold = Player.Gold;
-            Go("epicrotea");
-            Option("Fourberie");
-            Option("Robbery");
-            Answer(true);
-            Go("myzea");
-            Option("Go to the back streets");
-            Option("Meet your contact");
-            Wait(4);
-            Option("Attack!");
+            RobInMyzea();
             Fight(false);
             Option("Damn it!");
             Assert.Equal(gold - 4000, Player.Gold);
