@@ -208,6 +208,7 @@ namespace Fourberie
 			}, delegate
 			{
 				InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoSca03}You decided to end your attempt, avoiding any consequences.").ToString()));
+				_getsomehelp = false;
 				GameMenu.SwitchToMenu("town_fourberie");
 			}, false, -1, false);
 			campaignGameSystemStarter.AddGameMenu("town_carambushsuccess", "{=FoGrHe07}Grab the money!", delegate
@@ -299,6 +300,7 @@ namespace Fourberie
 			_playerTroopsF.Clear();
 			
 			if (_FourbParty != null) _FourbParty.RemoveParty();
+			_FourbParty = null;
 			if (hasPlayerwonf)
 			{
 				GameMenu.SwitchToMenu("town_carambushsuccess");

@@ -104,7 +104,7 @@ namespace Fourberie
                 }
             }
 
-            return strongleader[0];
+            return strongleader.FirstOrDefault();
         }
         private Hero RandomMerchantInSettlement() {
             var notlist = new List<Hero>();
@@ -273,6 +273,7 @@ namespace Fourberie
             
             var findu = GangLeaderPowerInSettlement();
             this._gangLeader = findu;
+            if (findu == null) return false;
             int finda = 8;
             bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
             if (!finds)
@@ -311,6 +312,7 @@ namespace Fourberie
 
             var findu = GangLeaderPowerInSettlement();
             this._gangLeader = findu;
+            if (findu == null) return false;
             int finda = 12;
             bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
             if (!finds)
@@ -358,6 +360,7 @@ namespace Fourberie
 
             var findu = GangLeaderPowerInSettlement();
             this._gangLeader = findu;
+            if (findu == null) return false;
             int finda = 16;
             bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
             if (!finds)
@@ -405,6 +408,7 @@ namespace Fourberie
 
             var findu = GangLeaderPowerInSettlement();
             this._gangLeader = findu;
+            if (findu == null) return false;
             int finda = 20;
             bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
             if (!finds)
@@ -443,6 +447,7 @@ namespace Fourberie
 
             var findu = GangLeaderPowerInSettlement();
             this._gangLeader = findu;
+            if (findu == null) return false;
             int finda = 40;
             bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
             if (!finds)

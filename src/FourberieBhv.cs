@@ -71,6 +71,7 @@ namespace Fourberie
             {
                 Hero gangleader = GangLeaderPowerInSettlement();
                 _gangLeader = gangleader;
+                if (gangleader == null) return false;
                 int limitrel = 20;
                 if (CharacterRelationManager.GetHeroRelation(Hero.MainHero, gangleader) < limitrel - 1)
                 {

@@ -59,6 +59,7 @@ namespace Fourberie
                 return true;
             }, delegate
             {
+                _getsomehelp = false;
                 GameMenu.SwitchToMenu("town_fourberie");
             });
             campaignGameSystemStarter.AddGameMenu("town_tributesuccess", "{=FoTri07}You looted the mercenaries and could find the promised funds... You brought everything to the gang leader and received your paycheck.", delegate
@@ -145,6 +146,7 @@ namespace Fourberie
             if (_FourbParty != null)
             {
                 _FourbParty.RemoveParty();
+                _FourbParty = null;
             }
             if (hasPlayerwonf)
             {

@@ -117,6 +117,7 @@ namespace Fourberie {
                 "{=FoCom24}Damn it!",
                 BackCondition,
                 _ => {
+                    Campaign.Current.VisualTrackerManager.RemoveTrackedObject(_extovillage.Settlement);
                     _extovillage = null;
                     PlayerEncounter.Current.FinalizeBattle();
                     PlayerEncounter.LeaveSettlement();
@@ -159,6 +160,7 @@ namespace Fourberie {
             TroopCopyBack();
             _playerTroopsF.Clear();
             _FourbParty?.RemoveParty();
+            _FourbParty = null;
 
             if (hasPlayerwonf) {
                 GameMenu.SwitchToMenu("village_extosuccess");

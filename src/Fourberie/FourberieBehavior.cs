@@ -164,10 +164,10 @@ namespace Fourberie
                 {
                     InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom08}Time to recover").ToString(), new TextObject("{=FoCom07}Do you want to spend {LIMITVIL} points? You currently have {VILLAINY} in villainy.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), () =>
                     {
-                        _villainy -= limitvil;
                         Hero mainhero = Hero.MainHero;
                         if (!mainhero.IsHealthFull())
                         {
+                            _villainy -= limitvil;
                             int missing = mainhero.MaxHitPoints - mainhero.HitPoints;
                             mainhero.HitPoints += missing;
                             Hero.MainHero.AddSkillXp(DefaultSkills.Medicine, 100f);
@@ -244,6 +244,8 @@ namespace Fourberie
                 else
                 {
                     _recruitparty.MemberRoster.Clear();
+                    _recruitparty.RemoveParty();
+                    _recruitparty = null;
                     _playerTroopsF.Clear();
                     GameMenu.SwitchToMenu("town_backstreet");
                 }

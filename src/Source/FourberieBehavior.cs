@@ -101,6 +101,8 @@ new TextObject("{=FoCom10}Not really").ToString(),
     this.recruitbandit();
 } else {
                 this._recruitparty.MemberRoster.Clear();
+                this._recruitparty.RemoveParty();
+                this._recruitparty = null;
                 this._playerTroopsF.Clear();
                  GameMenu.SwitchToMenu("hideout_fourberie");
                 }
@@ -171,11 +173,11 @@ new TextObject("{=FoCom10}Not really").ToString(),
                         new TextObject("{=FoCom07}Do you want to spend {LIMITVIL} points? You currently have {VILLAINY} in villainy.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString()
                                 , true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), delegate ()
                                 {
-                                    this._villainy -= limitvil;
                               
                                     Hero maintf = Hero.MainHero;
                                     if (!maintf.IsHealthFull())
                                     {
+                                        this._villainy -= limitvil;
                                         int num2 = maintf.MaxHitPoints - maintf.HitPoints;
                                         maintf.HitPoints += num2;
                                          Hero.MainHero.AddSkillXp(DefaultSkills.Medicine, 1000);
@@ -221,7 +223,7 @@ if(prissize<5)
     InformationManager.ShowInquiry(
 new InquiryData(
 new TextObject("{=FoCom10}Not really").ToString(),
- new TextObject("{=FoMa07}You need minimum 5 prisoners to start a deal. Nobles are not accepted.").ToString()
+ new TextObject("{=FoMa15}You need minimum 5 prisoners to start a deal. Nobles are not accepted.").ToString()
                                 , true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null, ""), false);
     PartyScreenManager.OpenScreenAsManagePrisoners();
 }

@@ -170,6 +170,8 @@ namespace TaleWorlds.Core
 
         public static float RandomFloat => (float)Random.NextDouble();
 
+        public static int RandomInt(int minValue, int maxValue) => Random.Next(minValue, maxValue);
+
         public static int RoundRandomized(float f) => (int)Math.Floor(f) + (RandomFloat < f - Math.Floor(f) ? 1 : 0);
     }
 

@@ -116,10 +116,8 @@ namespace Fourberie.Tests
             Assert.Null(Settlement.CurrentSettlement);
         }
 
-        [Fact]
-        public void J11_scandal_in_an_enemy_town_empties_the_owner_influence()
+        private void ScandalInPravend()
         {
-            int gold = Player.Gold;
             SetVillainy(5);
             EnterPravend();
             Option("Scheme a scandal");
@@ -127,10 +125,18 @@ namespace Fourberie.Tests
             Answer(false);
             Wait(3);
             Option("Fight!");
+        }
+
+        [Fact]
+        public void J11_scandal_in_an_enemy_town_empties_the_owner_influence()
+        {
+            int gold = Player.Gold;
+            ScandalInPravend();
             Assert.Equal("guard_sword", Weapon);
             Fight(true);
             Option("Nice");
             Assert.Equal(gold + 5000, Player.Gold);
+            Assert.Equal(0, Villainy);
             Assert.Equal(0f, Pravend.OwnerClan.Influence);
             Assert.Null(Settlement.CurrentSettlement);
         }
@@ -138,16 +144,20 @@ namespace Fourberie.Tests
         [Fact]
         public void J11_lost_scandal_angers_the_owner()
         {
-            SetVillainy(5);
-            EnterPravend();
-            Option("Scheme a scandal");
-            Answer(true);
-            Answer(false);
-            Wait(3);
-            Option("Fight!");
+            ScandalInPravend();
             Fight(false);
             Assert.Equal("menu_captivity_castle_taken_prisoner", Menu);
             Assert.Equal(-15, CharacterRelationManager.GetHeroRelation(Player, Pravend.OwnerClan.Leader));
+            Assert.Equal("fine_dagger", Weapon);
+        }
+
+        [Fact]
+        public void J11_guards_of_another_culture_still_give_back_your_outfit()
+        {
+            CharacterObject.Find("vlandian_veteran").Level = 27;
+            ScandalInPravend();
+            Assert.Equal("guard_sword", Weapon);
+            Fight(true);
             Assert.Equal("fine_dagger", Weapon);
         }
 
@@ -173,7 +183,7 @@ namespace Fourberie.Tests
             Answer(true);
             Assert.Equal(31, MobileParty.MainParty.MemberRoster.TotalHealthyCount);
             Fight(true);
-            Assert.Equal(gold + 456 * 31, Player.Gold);
+            Assert.Equal(gold + 456 * 30, Player.Gold);
             Assert.Equal(14, MobileParty.MainParty.MemberRoster.TotalManCount);
             Assert.Equal("town_plotfailed2", Menu);
         }
@@ -193,6 +203,22 @@ namespace Fourberie.Tests
             else
                 Assert.Equal(20f, Pravend.MapFaction.MainHeroCrimeRating);
             Assert.Equal(0, Villainy);
+        }
+
+        [Fact]
+        public void J13_poisoned_water_in_a_town_without_garrison()
+        {
+            Player.Skills[DefaultSkills.Roguery] = 300;
+            Pravend.Town.GarrisonParty = null;
+            SetVillainy(15);
+            Go("pravend");
+            Answer(false);
+            Option("Poison the water");
+            Answer(true);
+            Wait(13);
+            Assert.Equal("town_sabotagesuccess", Menu);
+            Assert.Equal(40f, Pravend.Militia);
+            Assert.Equal(4500f, Pravend.Prosperity);
         }
 
         [Fact]

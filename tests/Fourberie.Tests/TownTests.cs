@@ -31,6 +31,11 @@ namespace Fourberie.Tests
             Assert.Equal("Loyalty of the town must be below or equal to 45", Disabled("Arrange a plot"));
             Option("Leave");
             Assert.Null(Settlement.CurrentSettlement);
+
+            Place("myzea").Notables.RemoveAll(notable => notable.IsGangLeader);
+            OpenFourberie("myzea");
+            Assert.DoesNotContain(TaleWorlds.CampaignSystem.GameState.GameLoop.VisibleOptions(), o => o.Item1.Text == "Forced tribute");
+            Assert.Null(Disabled("Scam"));
         }
 
         [Fact]

@@ -311,7 +311,7 @@ namespace Fourberie
             if (_FourbParty != null)
             {
                 _FourbParty.RemoveParty();
-
+                _FourbParty = null;
             }
 
 

@@ -44,6 +44,8 @@ namespace Fourberie
 							}
 						}, delegate()
                         {
+							_villainy -= plotFee;
+							_getsomehelp = false;
 							StartTimerAction7();
 						}, ""), true);
 					}, delegate
@@ -76,6 +78,7 @@ namespace Fourberie
 				return true;
 			}, delegate (MenuCallbackArgs args)
 			{
+				_getsomehelp = false;
 				GameMenu.SwitchToMenu("town_fourberie");
 			}, false, -1);
 
@@ -200,7 +203,6 @@ namespace Fourberie
 			}
 			catch
 			{
-				_equipbckup = Hero.MainHero.CivilianEquipment.Clone(false);
 				Hero.MainHero.CivilianEquipment.FillFrom(CharacterObject.All.FirstOrDefault((CharacterObject t) => t.StringId == "mercenary_1").FirstCivilianEquipment, true);
 				if (!_getsomehelp)
 				{

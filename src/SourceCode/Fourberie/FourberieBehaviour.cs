@@ -182,14 +182,13 @@ namespace Fourberie
 							case 2:
 								float milireduc = Settlement.CurrentSettlement.Militia;
 								Settlement.CurrentSettlement.Militia = milireduc * 0.5f;
-								int gardersup = Settlement.CurrentSettlement.Town.GarrisonParty.Party.NumberOfHealthyMembers / 2;
-								Settlement.CurrentSettlement.Town.GarrisonParty.MemberRoster.KillNumberOfMenRandomly(gardersup, false);
+								int gardersup = (Settlement.CurrentSettlement.Town.GarrisonParty?.Party.NumberOfHealthyMembers ?? 0) / 2;
+								Settlement.CurrentSettlement.Town.GarrisonParty?.MemberRoster.KillNumberOfMenRandomly(gardersup, false);
 								float prospersup = Settlement.CurrentSettlement.Prosperity;
 								Settlement.CurrentSettlement.Prosperity = prospersup * 0.9f;
 								break;
 							case 3:
-								float wallpres = Settlement.CurrentSettlement.SettlementTotalWallHitPoints;
-								Settlement.CurrentSettlement.SetWallSectionHitPointsRatioAtIndex(1, -wallpres);
+								Settlement.CurrentSettlement.SetWallSectionHitPointsRatioAtIndex(1, 0f);
 								break;
 						}
 

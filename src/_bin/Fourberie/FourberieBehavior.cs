@@ -202,16 +202,15 @@ namespace Fourberie
                             {
                                 float num3 = this._targetsab.Militia;
                                 this._targetsab.Militia = num3 * 0.4f;
-                                int num4 = this._targetsab.Town.GarrisonParty.Party.NumberOfHealthyMembers * 6;
-                                this._targetsab.Town.GarrisonParty.MemberRoster.KillNumberOfMenRandomly(num4 / 10, false);
+                                int num4 = (this._targetsab.Town.GarrisonParty?.Party.NumberOfHealthyMembers ?? 0) * 6;
+                                this._targetsab.Town.GarrisonParty?.MemberRoster.KillNumberOfMenRandomly(num4 / 10, false);
                                 float prosperity = this._targetsab.Prosperity;
                                 this._targetsab.Prosperity = prosperity * 0.9f;
                                 break;
                             }
                         case 3:
                             {
-                                float settlementTotalWallHitPoints = this._targetsab.SettlementTotalWallHitPoints;
-                                this._targetsab.SetWallSectionHitPointsRatioAtIndex(1, -settlementTotalWallHitPoints);
+                                this._targetsab.SetWallSectionHitPointsRatioAtIndex(1, 0f);
                                 break;
                             }
                     }
@@ -287,9 +286,8 @@ namespace Fourberie
                     if (isPlayerCompanion)
                     {
                         int skillValue = hero.GetSkillValue(TaleWorlds.Core.DefaultSkills.Roguery);
-                        System.Random advendice = new System.Random();
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)advendice.Next(10, 100));
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)advendice.Next(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)MBRandom.RandomInt(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)MBRandom.RandomInt(10, 100));
                         int speeddrink = (int)settlement.Town.Prosperity / 100;
                         this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, speeddrink, skillValue));
                     }
@@ -307,9 +305,8 @@ namespace Fourberie
                     if (isPlayerCompanion)
                     {
                         int skillValue = hero.GetSkillValue(TaleWorlds.Core.DefaultSkills.Roguery);
-                        System.Random advendice = new System.Random();
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)advendice.Next(10, 100));
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)advendice.Next(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)MBRandom.RandomInt(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)MBRandom.RandomInt(10, 100));
                         int speeddrink = (int)settlement.Town.Prosperity / 100;
                         this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, speeddrink, skillValue));
                     }

@@ -92,7 +92,7 @@ namespace Fourberie
 					Settlement.CurrentSettlement.Town.Loyalty -= 35f;
 					Settlement.CurrentSettlement.Town.Security -= 50f;
 					Settlement.CurrentSettlement.Militia += 60f;
-					((Fief)Settlement.CurrentSettlement.Town).GarrisonParty.MemberRoster.KillNumberOfMenRandomly(60, false);
+					((Fief)Settlement.CurrentSettlement.Town).GarrisonParty?.MemberRoster.KillNumberOfMenRandomly(60, false);
 					
 					// Faction influence if applicable
 					bool isHeroMercenary = Hero.MainHero.Clan.IsUnderMercenaryService;
@@ -187,7 +187,7 @@ namespace Fourberie
 			
 			// basic things for exit, removing parties, reinstating hp
 			this._processchck = false;
-            int hp_alive = PartyBase.MainParty.MemberRoster.TotalHealthyCount;
+            int hp_alive = PartyBase.MainParty.MemberRoster.GetTroopRoster().Where(t => !t.Character.IsPlayerCharacter).Sum(t => t.Number - t.WoundedNumber);
             PartyBase.MainParty.MemberRoster.RemoveIf((TroopRosterElement t) => !t.Character.IsPlayerCharacter);
             TroopCopyBack();
 			this._playerTroopsF.Clear();
@@ -207,7 +207,7 @@ namespace Fourberie
 					Settlement.CurrentSettlement.Town.Loyalty -= 10f;
 					Settlement.CurrentSettlement.Town.Security -= 50f;
 					Settlement.CurrentSettlement.Militia += 30f;
-					((Fief)Settlement.CurrentSettlement.Town).GarrisonParty.MemberRoster.KillNumberOfMenRandomly(30, false);
+					((Fief)Settlement.CurrentSettlement.Town).GarrisonParty?.MemberRoster.KillNumberOfMenRandomly(30, false);
 
 					int plusloot = hp_alive * 456 ;
 					Hero.MainHero.ChangeHeroGold(plusloot);
