@@ -1,6 +1,7 @@
 using System.Linq;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Conversation;
+using TaleWorlds.CampaignSystem.GameState;
 using TaleWorlds.Core;
 using Xunit;
 
@@ -34,7 +35,7 @@ namespace Fourberie.Tests
 
             Place("myzea").Notables.RemoveAll(notable => notable.IsGangLeader);
             OpenFourberie("myzea");
-            Assert.DoesNotContain(TaleWorlds.CampaignSystem.GameState.GameLoop.VisibleOptions(), o => o.Item1.Text == "Forced tribute");
+            Assert.DoesNotContain(GameLoop.VisibleOptions(), o => o.Item1.Text == "Forced tribute");
             Assert.Null(Disabled("Scam"));
         }
 
