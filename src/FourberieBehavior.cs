@@ -1,508 +1,270 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Helpers;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.Actions;
+using Helpers;
 using TaleWorlds.CampaignSystem.GameMenus;
+using TaleWorlds.CampaignSystem.Overlay;
 using TaleWorlds.Core;
+using TaleWorlds.Library;
 using TaleWorlds.Localization;
-using TaleWorlds.MountAndBlade;
 using TaleWorlds.ObjectSystem;
+using TaleWorlds.SaveSystem;
+using Path = System.IO.Path;
+using System.Runtime.InteropServices;
+using TaleWorlds.CampaignSystem.LogEntries;
 
 namespace Fourberie
 {
-    internal partial class FourberieBehavior : CampaignBehaviorBase
+    partial class FourberieBehavior : CampaignBehaviorBase
     {
-        // WEEKLY TICK Income
-        private void WeeklyTickF()
+        private CampaignTime _startTime;
+        [SaveableFieldAttribute(3922)]
+        private bool _isReadyToBeFinalized = false;
+        private MobileParty _FourbParty = null;
+        private Hero _merchantLeader = null;
+        private Hero _gangLeader = null;
+        [SaveableFieldAttribute(3923)]
+        private bool _getsomehelp = false;
+        private float _duration;
+        private int _profitambush;
+        private int _partnerfee;
+        [SaveableFieldAttribute(3924)]
+        private Equipment _equipbckup;
+        [SaveableFieldAttribute(3925)]
+        private Equipment _equipbckup2;
+        [SaveableFieldAttribute(3927)]
+        private Village _extovillage;
+        [SaveableFieldAttribute(3928)]
+        private int _villainy;
+        [SaveableFieldAttribute(3929)]
+        private Settlement _robcastle;
+        [SaveableFieldAttribute(3930)]
+        private bool _processchck;
+        private ItemRoster _stash;
+        private ItemRosterElement _fortune;
+        private int _limitfortune;
+        private int _limitrecruit;
+        private int _recruitck;
+        private string _recruitcult;
+        private MobileParty _recruitparty;
+        [SaveableFieldAttribute(3931)]
+        private ItemRoster _itemsbckup;
+        private int _recruitlvl;
+        [SaveableFieldAttribute(3933)]
+        private Settlement _targetsab;
+        private bool _comareachk;
+
+        public override void RegisterEvents()
         {
-            foreach (var settlement in _trialcheck3)
-            {
-                var tapatchf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
-                var forexcf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
-                var daycpn = _accounting.Where(y => y.Item1 == settlement).Count();
-                var scatt = Math.Max(daycpn, 1);
-                var icome = ((tapatchf + forexcf) / scatt);
-                var described = ((icome + 100) * 7);
+            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener((object)this, new Action<CampaignGameStarter>(this.AddGameMenusF));
+            CampaignEvents.DailyTickEvent.AddNonSerializedListener(this, this.DailyTickF);
+            CampaignEvents.WeeklyTickEvent.AddNonSerializedListener(this, this.WeeklyTickF);
+            CampaignEvents.SettlementEntered.AddNonSerializedListener(this, OnSettlementEnteredF);
+        }
 
-                if(daycpn > 0)
-                {
-                    this._villainy += 5;
-                    Hero.MainHero.ChangeHeroGold(described);
-                    InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr11}Earned {GAIN} denars from your partnership in {SETTLE}").SetTextVariable("GAIN", described.ToString()).SetTextVariable("SETTLE", settlement.ToString()).ToString()));
-                    towndomitiming.Remove(settlement.Town);
-                    towndomitiming.Add(settlement.Town, CampaignTime.Now);
-                }
-            }
-            foreach (var settlement in _trialcheck2)
-            {
-                var tapatchf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
-                var forexcf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
-                var daycpn = _accounting.Where(y => y.Item1 == settlement).Count();
-                var scatt = Math.Max(daycpn, 1);
-                var icome = ((tapatchf + forexcf) / scatt);
-                var described = ((icome + 50) * 14);
+        private void AddGameMenusF(CampaignGameStarter campaignGameStarter)
+        {
+            this.MenuFourbF(campaignGameStarter);
+            this.MenuHideF(campaignGameStarter);
+            this.MenuScam1F(campaignGameStarter);
+            this.MenuTributeF(campaignGameStarter);
+            this.MenuExtortionF(campaignGameStarter);
+            this.MenuRobF(campaignGameStarter);
+            this.MenuCarambushF(campaignGameStarter);
+            this.MenuDomiF(campaignGameStarter);
+            this.MenuSabotageF(campaignGameStarter);
+            this.MenuSabotage2F(campaignGameStarter);
+            this.MenuPlotF(campaignGameStarter);
+            this.MenuScanF(campaignGameStarter);
+        }
 
-                if (daycpn > 0)
+        private void OnSettlementEnteredF(MobileParty party, Settlement settlement, Hero hero)
+        {
+            try
+            {
+                if (party != null && party.IsMainParty && _processchck == false)
                 {
-                    this._villainy += 5;
-                    Hero.MainHero.ChangeHeroGold(described);
-                    InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr12}Received a tribute of {GAIN} denars from gang leader in {SETTLE}").SetTextVariable("GAIN", described.ToString()).SetTextVariable("SETTLE", settlement.ToString()).ToString()));
-                    towndomitiming.Remove(settlement.Town);
-                    towndomitiming.Add(settlement.Town, CampaignTime.Now);
-                }
-                CampaignTime tapatc;
-                var siteo = towndomitiming.TryGetValue(settlement.Town, out tapatc);
-                if (siteo)
-                {
-                    var sitea = CampaignTime.Now.ToDays - tapatc.ToDays > 21;
-                    if (sitea)
+                    // gang's help
+                    _comareachk = false;
+                    foreach (var item in Campaign.Current.LogEntryHistory.GameActionLogs)
                     {
-                        InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr13}You have left {SETTLE} without a companion for a too long time and lost your right for tribute").SetTextVariable("SETTLE", settlement.ToString()).ToString()));
-                        _trialcheck1.Remove(settlement);
-                    }
-                }
-            }
-            _accounting.Clear();
-            for (var i = _trialcheck2.Count - 1; i >= 0; i--) {
-                if(!_trialcheck1.Contains(_trialcheck2[i]))
-                {
-                    _trialcheck2.RemoveAt(i);
-                }
-            }
-        }
-        
-        // Partner fee
-        private void partnerfee()
-        {
-            var transa = _trialcheck3.Contains(Settlement.CurrentSettlement);
-            if(transa)
-            {
-                this._partnerfee = 4;
-            } else
-            {
-                this._partnerfee = 2;
-            }
-        }
-
-        // select gangleader
-        private Hero GangLeaderPowerInSettlement() {
-            var powers = -1000;
-            foreach (var noble in Settlement.CurrentSettlement.Notables) {
-                if (noble.IsGangLeader && noble.Power > powers) powers = (int)noble.Power;
-            }
-            var strongleader = new List<Hero>();
-            
-            foreach (var notable in Settlement.CurrentSettlement.Notables) {
-                var leader = notable.IsGangLeader;
-                if (leader) {
-                    var strong = ((int)notable.Power == powers);
-                    if (strong) {
-                        strongleader.Add(notable);
-                    }
-                }
-            }
-
-            return strongleader.FirstOrDefault();
-        }
-        private Hero RandomMerchantInSettlement() {
-            var notlist = new List<Hero>();
-            
-            foreach (var mon in Settlement.CurrentSettlement.Notables) {
-                var merchant = mon.IsMerchant;
-                if (merchant) {
-                    notlist.Add(mon);
-                }
-            }
-            var actand = new Random();
-            return notlist[actand.Next(0,notlist.Count)];
-        }
-
-        // timer
-        private void StartTimerAction()
-        {
-            this._startTime = CampaignTime.Now;
-            this._duration = (float)((Fief) Settlement.CurrentSettlement.Town).Prosperity/400;
-            GameMenu.SwitchToMenu("town_plot_wait");
-        }
-        private void StartTimerAction2()
-        {
-            this._startTime = CampaignTime.Now;
-            this._duration = (float)((Fief)Settlement.CurrentSettlement.Town).Prosperity/400;
-            GameMenu.SwitchToMenu("town_sabotage_wait");
-        }
-        private void StartTimerAction3()
-        {
-            this._startTime = CampaignTime.Now;
-            var l = CampaignTime.Now.GetHourOfDay;
-            if(l<23 && l>4)
-            {
-                this._duration = 23-l;
-            } else
-            {
-                this._duration = 0;
-            }
-            GameMenu.SwitchToMenu("town_carambush_wait");
-        }
-        private void StartTimerAction5()
-        {
-            this._startTime = CampaignTime.Now;
-            var l = CampaignTime.Now.GetHourOfDay;
-            if (l < 25 && l > 6)
-            {
-                this._duration = 26-l;
-            } else
-            {
-                this._duration = 0;
-            }
-            GameMenu.SwitchToMenu("town_domi_wait");
-        }
-        private void StartTimerAction6()
-        {
-            this._startTime = CampaignTime.Now;
-            var l = CampaignTime.Now.GetHourOfDay;
-            if (l < 23 && l > 2)
-            {
-                this._duration = 23 - l;
-            }
-            else
-            {
-                this._duration = 0;
-            }
-            GameMenu.SwitchToMenu("village_exto_wait");
-        }
-        private void StartTimerAction7()
-        {
-            this._startTime = CampaignTime.Now;
-            this._duration = 3f;
-            GameMenu.SwitchToMenu("town_scan_wait");
-        }
-        private void StartTimerAction8()
-        {
-            this._startTime = CampaignTime.Now;
-            this._duration = 5f;
-            GameMenu.SwitchToMenu("castle_sabotage_wait");
-        }
-
-        // hold temporarily party for crime
-        private void TroopCutCopy()
-        {
-            foreach (var troopRosterElement in PartyBase.MainParty.MemberRoster.GetTroopRoster())
-            {
-                if (!troopRosterElement.Character.IsPlayerCharacter)
-                {
-                    this._playerTroopsF.Add(troopRosterElement);
-                }
-            }
-        }
-        private void TroopCopyBack()
-        {
-            foreach (var troopRosterElement in this._playerTroopsF)
-            {
-                PartyBase.MainParty.MemberRoster.AddToCounts(troopRosterElement.Character, troopRosterElement.Number, false, troopRosterElement.WoundedNumber, troopRosterElement.Xp, true, -1);
-            }
-        }
-        private void PrisonerCutCopy()
-        {
-            foreach (var troopRosterElement in PartyBase.MainParty.PrisonRoster.GetTroopRoster())
-            {
-                if (!troopRosterElement.Character.IsPlayerCharacter)
-                {
-                    this._playerPrisonersF.Add(troopRosterElement);
-                }
-            }
-        }
-        private void PrisonerCopyBack()
-        {
-            foreach (var troopRosterElement in this._playerPrisonersF)
-            {
-                PartyBase.MainParty.PrisonRoster.AddToCounts(troopRosterElement.Character, troopRosterElement.Number, false, troopRosterElement.WoundedNumber, troopRosterElement.Xp, true, -1);
-            }
-        }
-
-        // gamemenu options condition
-        private static bool PlayerIsNotOwner(MenuCallbackArgs args) 
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveTroops;
-            return Settlement.CurrentSettlement.OwnerClan != Hero.MainHero.Clan && !Settlement.CurrentSettlement.OwnerClan.IsRebelClan && Hero.MainHero.PartyBelongedTo.Army == null;
-        }
-        private static bool PlayerIsNotOwner2(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.Trade;
-            return true;
-        }
-        private static bool PlayerIsNotOwner3(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.Recruit;
-            return true;
-        }
-
-        // scam
-        private bool ActionScam_cond(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.Conversation;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-            CampaignTime ApexoHAPexo;
-            var ApexoHApexoHw = this.townscamtiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-            if (ApexoHApexoHw)
-            {
-                int ApexoHApexo = 5;
-                var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                if (ApexoHApexoHA)
-                {
-                    ApexoH = true;
-                    APexo = false;
-                    ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
-                }
-            }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
-        }
-
-        // tribute
-        private bool ActionTribute_cond(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-            
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 8;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
-            {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
-            } else
-            {
-                CampaignTime ApexoHAPexo;
-                var ApexoHApexoHw = this.towntributetiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                if (ApexoHApexoHw)
-                {
-                    int ApexoHApexo = 15;
-                    var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                    double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                    double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                    if (ApexoHApexoHA)
-                    {
-                        ApexoH = true;
-                        APexo = false;
-                        ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
-                    }
-                }
-            }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
-        }
-
-        // exto
-        private bool ActionExto_cond(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 12;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
-            {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
-            } else
-            {
-                if (this._extovillage != null)
-                {
-                    ApexoH = true;
-                    APexo = false;
-                    ApexoHMW = new TextObject("{=FoEx03}You have to go to {EXTOVILL} and give locals a lesson.", null).SetTextVariable("EXTOVILL", this._extovillage.ToString());
-                }
-                else
-                {
-                    CampaignTime ApexoHAPexo;
-                    var ApexoHApexoHw = this.townextotiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                    if (ApexoHApexoHw)
-                    {
-                        int ApexoHApexo = 15;
-                        var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                        double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                        double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                        if (ApexoHApexoHA)
+                        if (item is PlayerAttackAlleyLogEntry)
                         {
-                            ApexoH = true;
-                            APexo = false;
-                            ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                            PlayerAttackAlleyLogEntry temp = (PlayerAttackAlleyLogEntry)item;
+                            if (temp.Location == Settlement.CurrentSettlement)
+                                _comareachk = true;
+                        }
+                    }
+                    if (_comareachk == false)
+                    {
+                        if (settlement.OwnerClan.MapFaction.IsAtWarWith(Hero.MainHero.Clan.MapFaction) || settlement.OwnerClan.MapFaction != Hero.MainHero.Clan.MapFaction && settlement.MapFaction.MainHeroCrimeRating > 30f)  // FISNG cannot enter enemy towns, and 30% crime rate is enough to trigger entrance popup
+                        {
+                            Hero gangpower = GangLeaderPowerInSettlement();
+                            int relationlimit = 12;
+                            bool status = CharacterRelationManager.GetHeroRelation(Hero.MainHero, gangpower) >= (relationlimit - 1); // -1 to count as Lord relation (whose dialog give 13)
+                            if (status == true)
+                            {
+                                InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoGaTr09}Relation is important").ToString(), new TextObject("{=FoCom44}You see some men of the gang lead by your friend {GANGRELA}. They can help you enter the town if you want.").SetTextVariable("GANGRELA", gangpower.Name.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), () =>
+                                {
+                                    GameMenu.SwitchToMenu("town");
+                                    PlayerEncounter.LocationEncounter.IsInsideOfASettlement = true;  // for some reason need to add this in order to see the correct town screen after switching to the town menu
+                                }, () => { }), true);
+                            }
                         }
                     }
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            catch { }
         }
 
-        // rob
-        private bool ActionRob_cond(MenuCallbackArgs args)
+        private void MenuFourbF(CampaignGameStarter campaignGameSystemStarter)
         {
-            args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
+            campaignGameSystemStarter.AddGameMenuOption("town", "town_visitfourberie", "{=FoMa01}Fourberie", PlayerIsNotOwner, _ =>
+            {
+                GameMenu.SwitchToMenu("town_fourberie");
+            }, false, 1, false);
+            campaignGameSystemStarter.AddGameMenu("town_fourberie", "{=FoMa02}Choose a fourberie.", args => { }, GameOverlays.MenuOverlayType.SettlementWithBoth, GameMenu.MenuFlags.None, null);
 
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 16;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_visitfourberie", "{=FoMa03}Reveal your good fortune", PlayerIsNotOwner2, _ =>
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
-            } else
-            {
-                if (this._robcastle != null)
+                int limitvil = 10;
+                if (_villainy < limitvil)
                 {
-                    ApexoH = true;
-                    APexo = false;
-                    ApexoHMW = new TextObject("{=FoRob03}Go to {ROBCAST} and meet your contact around the backstreets.", null).SetTextVariable("ROBCAST", this._robcastle.ToString());
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom04}Be more villain").ToString(), new TextObject("{=FoCom05}You need at least {LIMITVIL} in villainy. Current rate is {VILLAINY} points.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null), false);
                 }
                 else
                 {
-                    CampaignTime ApexoHAPexo;
-                    var ApexoHApexoHw = this.townrobtiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                    if (ApexoHApexoHw)
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom06}Lucky day").ToString(), new TextObject("{=FoCom07}Do you want to spend {LIMITVIL} points? You currently have {VILLAINY} in villainy.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), () =>
                     {
-                        int ApexoHApexo = 15;
-                        var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                        double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                        double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                        if (ApexoHApexoHA)
+                        _villainy -= limitvil;
+                        Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 200f);
+                        _limitfortune = Math.Max(200000, Hero.MainHero.Gold);
+                        _stash = new ItemRoster();
+                        List<ItemRosterElement> valuables = Settlement.CurrentSettlement.ItemRoster.Where(element => element.EquipmentElement.ItemValue > 5000 && element.EquipmentElement.ItemValue < _limitfortune).ToList();
+                        if (valuables.Count > 0)
                         {
-                            ApexoH = true;
-                            APexo = false;
-                            ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                            _fortune = TaleWorlds.Core.Extensions.GetRandomElement<ItemRosterElement>(valuables);
+                            _stash.AddToCounts(_fortune.EquipmentElement.Item, 1);
                         }
-                    }
+                        InventoryManager.OpenScreenAsStash(_stash);
+                    }, () => { }), true);
                 }
-            }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
-        }
+            }, false, 1, false);
 
-        // carambush
-        private bool ActionCarambush_cond(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 20;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_visitfourberie", "{=FoMa04}Heal your wounds", PlayerIsNotOwner2, _ =>
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
-            } else
-            {
-                CampaignTime ApexoHAPexo;
-                var ApexoHApexoHw = this.towncarambushtiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                if (ApexoHApexoHw)
+                int limitvil = 2;
+                if (_villainy < limitvil)
                 {
-                    int ApexoHApexo = 30;
-                    var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                    double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                    double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                    if (ApexoHApexoHA)
-                    {
-                        ApexoH = true;
-                        APexo = false;
-                        ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
-                    }
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom04}Be more villain").ToString(), new TextObject("{=FoCom05}You need at least {LIMITVIL} in villainy. Current rate is {VILLAINY} points.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null), false);
                 }
-            }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
-        }
-
-        // dominate
-        private bool ActionDomi_cond(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.TroopSelection;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 40;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
-            {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
-            } else
-            {
-                CampaignTime ApexoHAPexo;
-                var ApexoHApexoHw = this.towndomitiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                if (ApexoHApexoHw)
+                else
                 {
-                    int ApexoHApexo = 50;
-                    var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                    double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                    double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                    if (ApexoHApexoHA)
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom08}Time to recover").ToString(), new TextObject("{=FoCom07}Do you want to spend {LIMITVIL} points? You currently have {VILLAINY} in villainy.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), () =>
                     {
-                        ApexoH = true;
-                        APexo = false;
-                        ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
-                    }
+                        Hero mainhero = Hero.MainHero;
+                        if (!mainhero.IsHealthFull())
+                        {
+                            _villainy -= limitvil;
+                            int missing = mainhero.MaxHitPoints - mainhero.HitPoints;
+                            mainhero.HitPoints += missing;
+                            Hero.MainHero.AddSkillXp(DefaultSkills.Medicine, 100f);
+                        }
+                    }, () => { }), true);
+                }
+            }, false, 1, false);
+
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "hideout_visitfourberie", "{=FoMa09}Recruit 5 minor faction type units", PlayerIsNotOwner3, _ =>
+            {
+                int limitvil = 2;
+                if (_villainy < limitvil)
+                {
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom04}Be more villain").ToString(), new TextObject("{=FoCom05}You need at least {LIMITVIL} in villainy. Current rate is {VILLAINY} points.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null), false);
+                }
+                else
+                {
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom11}Fresh meat").ToString(), new TextObject("{=FoCom07}Do you want to spend {LIMITVIL} points? You currently have {VILLAINY} in villainy.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), () =>
+                    {
+                        _villainy -= limitvil;
+                        Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 100f);
+                        Hero.MainHero.AddSkillXp(DefaultSkills.Tactics, 100f);
+                        MobileParty recruits = MBObjectManager.Instance.CreateObject<MobileParty>("hideout_encounter_recr_party");
+                        recruits.SetCustomName(new TextObject(Settlement.CurrentSettlement.ToString() + "'s recruits"));
+                        string culture = Settlement.CurrentSettlement.Culture.StringId;
+                        _recruitcult = culture;
+                        _recruitparty = recruits;
+                        _limitrecruit = 5;
+                        TroopCutCopy();
+                        GameMenu.SwitchToMenu("town_fourberie2");
+                        recruitminor();
+                    }, () => { }), true);
+                }
+            }, false, 1, false);
+
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "hideout_visitfourberie", "{=FoMa10}Recruit 10 minor faction type units", PlayerIsNotOwner3, _ =>
+            {
+                int limitvil = 3;
+                if (_villainy < limitvil)
+                {
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom04}Be more villain").ToString(), new TextObject("{=FoCom05}You need at least {LIMITVIL} in villainy. Current rate is {VILLAINY} points.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null), false);
+                }
+                else
+                {
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom11}Fresh meat").ToString(), new TextObject("{=FoCom07}Do you want to spend {LIMITVIL} points? You currently have {VILLAINY} in villainy.").SetTextVariable("LIMITVIL", limitvil.ToString()).SetTextVariable("VILLAINY", _villainy.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), () =>
+                    {
+                        _villainy -= limitvil;
+                        Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 100f);
+                        Hero.MainHero.AddSkillXp(DefaultSkills.Tactics, 100f);
+                        MobileParty recruits = MBObjectManager.Instance.CreateObject<MobileParty>("hideout_encounter_recr_party");
+                        recruits.SetCustomName(new TextObject(Settlement.CurrentSettlement.ToString() + "'s recruits"));
+                        string culture = Settlement.CurrentSettlement.Culture.StringId;
+                        _recruitcult = culture;
+                        _recruitparty = recruits;
+                        _limitrecruit = 10;
+                        TroopCutCopy();
+                        GameMenu.SwitchToMenu("town_fourberie2");
+                        recruitminor();
+                    }, () => { }), true);
+                }
+            }, false, 1, false);
+
+            campaignGameSystemStarter.AddGameMenu("town_fourberie2", "{=FoMa06}Are you done with selecting your new troops?", args => { }, GameOverlays.MenuOverlayType.None, GameMenu.MenuFlags.None, null);
+            campaignGameSystemStarter.AddGameMenuOption("town_fourberie2", "town_visitfourberie", "{=FoCom02}Yeah", BackCondition, _ =>
+            {
+                int remaining = _recruitparty.Party.NumberOfAllMembers;
+                if (remaining < _recruitck - _limitrecruit)
+                {
+                    PartyBase.MainParty.MemberRoster.RemoveIf(element => !element.Character.IsPlayerCharacter);
+                    TroopCopyBack();
+                    InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoCom10}Not really").ToString(), new TextObject("{=FoMa11}You took too many recruits! The deal is limited to {LIMITREC} units only.").SetTextVariable("LIMITREC", _limitrecruit.ToString()).ToString(), true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null), false);
+                    recruitminor();
+                }
+                else
+                {
+                    _recruitparty.MemberRoster.Clear();
+                    _recruitparty.RemoveParty();
+                    _recruitparty = null;
+                    _playerTroopsF.Clear();
+                    GameMenu.SwitchToMenu("town_backstreet");
+                }
+            }, false, 1, false);
+        }
+
+        private void recruitminor()
+        {
+            _recruitparty.MemberRoster.Clear();
+            string tiertag = "_tier_2";
+            foreach (CharacterObject troop in CharacterObject.All)
+            {
+                if (troop.StringId.Contains(tiertag) && troop.Culture == Settlement.CurrentSettlement.Culture)
+                {
+                    _recruitparty.MemberRoster.AddToCounts(troop, _limitrecruit, true, 0, 0, true, -1);
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
-        }
-
-        // hire scan
-        private bool ActionScan_cond(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.Craft;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-            var hitayoru = Settlement.CurrentSettlement.Town.OwnerClan.Influence < 100;
-            if (hitayoru)
-            {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoScan11}The owner of this town is not influential.", null);
-            }
-            if (!Settlement.CurrentSettlement.OwnerClan.MapFaction.IsAtWarWith(Hero.MainHero.Clan.MapFaction))
-            {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoScan12}Only available in enemy towns.", null);
-            }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
-        }
-
-        private static bool ActionSabotage(MenuCallbackArgs args)
-        {
-            args.optionLeaveType = GameMenuOption.LeaveType.Craft;
-            return Settlement.CurrentSettlement.OwnerClan.MapFaction.IsAtWarWith(Hero.MainHero.Clan.MapFaction);
+            _recruitck = _recruitparty.Party.NumberOfAllMembers;
+            PartyScreenManager.OpenScreenAsManageTroops(_recruitparty);
         }
     }
 }
