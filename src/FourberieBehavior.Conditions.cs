@@ -19,45 +19,43 @@ namespace Fourberie
         {
             foreach (var settlement in _trialcheck3)
             {
-                var tapatchf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
-                var forexcf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
-                var daycpn = _accounting.Where(y => y.Item1 == settlement).Count();
-                var scatt = Math.Max(daycpn, 1);
-                var icome = ((tapatchf + forexcf) / scatt);
-                var described = ((icome + 100) * 7);
+                var prosperitySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
+                var roguerySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
+                var bookDays = _accounting.Where(y => y.Item1 == settlement).Count();
+                var divisor = Math.Max(bookDays, 1);
+                var income = ((prosperitySum + roguerySum) / divisor);
+                var payment = ((income + 100) * 7);
 
-                if(daycpn > 0)
+                if(bookDays > 0)
                 {
                     this._villainy += 5;
-                    Hero.MainHero.ChangeHeroGold(described);
-                    InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr11}Earned {GAIN} denars from your partnership in {SETTLE}").SetTextVariable("GAIN", described.ToString()).SetTextVariable("SETTLE", settlement.ToString()).ToString()));
+                    Hero.MainHero.ChangeHeroGold(payment);
+                    InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr11}Earned {GAIN} denars from your partnership in {SETTLE}").SetTextVariable("GAIN", payment.ToString()).SetTextVariable("SETTLE", settlement.ToString()).ToString()));
                     towndomitiming.Remove(settlement.Town);
                     towndomitiming.Add(settlement.Town, CampaignTime.Now);
                 }
             }
             foreach (var settlement in _trialcheck2)
             {
-                var tapatchf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
-                var forexcf = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
-                var daycpn = _accounting.Where(y => y.Item1 == settlement).Count();
-                var scatt = Math.Max(daycpn, 1);
-                var icome = ((tapatchf + forexcf) / scatt);
-                var described = ((icome + 50) * 14);
+                var prosperitySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
+                var roguerySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
+                var bookDays = _accounting.Where(y => y.Item1 == settlement).Count();
+                var divisor = Math.Max(bookDays, 1);
+                var income = ((prosperitySum + roguerySum) / divisor);
+                var payment = ((income + 50) * 14);
 
-                if (daycpn > 0)
+                if (bookDays > 0)
                 {
                     this._villainy += 5;
-                    Hero.MainHero.ChangeHeroGold(described);
-                    InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr12}Received a tribute of {GAIN} denars from gang leader in {SETTLE}").SetTextVariable("GAIN", described.ToString()).SetTextVariable("SETTLE", settlement.ToString()).ToString()));
+                    Hero.MainHero.ChangeHeroGold(payment);
+                    InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr12}Received a tribute of {GAIN} denars from gang leader in {SETTLE}").SetTextVariable("GAIN", payment.ToString()).SetTextVariable("SETTLE", settlement.ToString()).ToString()));
                     towndomitiming.Remove(settlement.Town);
                     towndomitiming.Add(settlement.Town, CampaignTime.Now);
                 }
-                CampaignTime tapatc;
-                var siteo = towndomitiming.TryGetValue(settlement.Town, out tapatc);
-                if (siteo)
+                CampaignTime lastTime;
+                if (towndomitiming.TryGetValue(settlement.Town, out lastTime))
                 {
-                    var sitea = CampaignTime.Now.ToDays - tapatc.ToDays > 21;
-                    if (sitea)
+                    if (CampaignTime.Now.ToDays - lastTime.ToDays > 21)
                     {
                         InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr13}You have left {SETTLE} without a companion for a too long time and lost your right for tribute").SetTextVariable("SETTLE", settlement.ToString()).ToString()));
                         _trialcheck1.Remove(settlement);
@@ -76,8 +74,7 @@ namespace Fourberie
         // Partner fee
         private void partnerfee()
         {
-            var transa = _trialcheck3.Contains(Settlement.CurrentSettlement);
-            if(transa)
+            if(_trialcheck3.Contains(Settlement.CurrentSettlement))
             {
                 this._partnerfee = 4;
             } else
@@ -88,17 +85,15 @@ namespace Fourberie
 
         // select gangleader
         private Hero GangLeaderPowerInSettlement() {
-            var powers = -1000;
-            foreach (var noble in Settlement.CurrentSettlement.Notables) {
-                if (noble.IsGangLeader && noble.Power > powers) powers = (int)noble.Power;
+            var maxPower = -1000;
+            foreach (var notable in Settlement.CurrentSettlement.Notables) {
+                if (notable.IsGangLeader && notable.Power > maxPower) maxPower = (int)notable.Power;
             }
             var strongleader = new List<Hero>();
             
             foreach (var notable in Settlement.CurrentSettlement.Notables) {
-                var leader = notable.IsGangLeader;
-                if (leader) {
-                    var strong = ((int)notable.Power == powers);
-                    if (strong) {
+                if (notable.IsGangLeader) {
+                    if ((int)notable.Power == maxPower) {
                         strongleader.Add(notable);
                     }
                 }
@@ -107,38 +102,37 @@ namespace Fourberie
             return strongleader.FirstOrDefault();
         }
         private Hero RandomMerchantInSettlement() {
-            var notlist = new List<Hero>();
+            var merchants = new List<Hero>();
             
-            foreach (var mon in Settlement.CurrentSettlement.Notables) {
-                var merchant = mon.IsMerchant;
-                if (merchant) {
-                    notlist.Add(mon);
+            foreach (var notable in Settlement.CurrentSettlement.Notables) {
+                if (notable.IsMerchant) {
+                    merchants.Add(notable);
                 }
             }
-            var actand = new Random();
-            return notlist[actand.Next(0,notlist.Count)];
+            var random = new Random();
+            return merchants[random.Next(0,merchants.Count)];
         }
 
         // timer
         private void StartTimerAction()
         {
             this._startTime = CampaignTime.Now;
-            this._duration = (float)((Fief) Settlement.CurrentSettlement.Town).Prosperity/400;
+            this._duration = Settlement.CurrentSettlement.Town.Prosperity/400;
             GameMenu.SwitchToMenu("town_plot_wait");
         }
         private void StartTimerAction2()
         {
             this._startTime = CampaignTime.Now;
-            this._duration = (float)((Fief)Settlement.CurrentSettlement.Town).Prosperity/400;
+            this._duration = Settlement.CurrentSettlement.Town.Prosperity/400;
             GameMenu.SwitchToMenu("town_sabotage_wait");
         }
         private void StartTimerAction3()
         {
             this._startTime = CampaignTime.Now;
-            var l = CampaignTime.Now.GetHourOfDay;
-            if(l<23 && l>4)
+            var hour = CampaignTime.Now.GetHourOfDay;
+            if(hour<23 && hour>4)
             {
-                this._duration = 23-l;
+                this._duration = 23-hour;
             } else
             {
                 this._duration = 0;
@@ -148,10 +142,10 @@ namespace Fourberie
         private void StartTimerAction5()
         {
             this._startTime = CampaignTime.Now;
-            var l = CampaignTime.Now.GetHourOfDay;
-            if (l < 25 && l > 6)
+            var hour = CampaignTime.Now.GetHourOfDay;
+            if (hour < 25 && hour > 6)
             {
-                this._duration = 26-l;
+                this._duration = 26-hour;
             } else
             {
                 this._duration = 0;
@@ -161,10 +155,10 @@ namespace Fourberie
         private void StartTimerAction6()
         {
             this._startTime = CampaignTime.Now;
-            var l = CampaignTime.Now.GetHourOfDay;
-            if (l < 23 && l > 2)
+            var hour = CampaignTime.Now.GetHourOfDay;
+            if (hour < 23 && hour > 2)
             {
-                this._duration = 23 - l;
+                this._duration = 23 - hour;
             }
             else
             {
@@ -242,261 +236,249 @@ namespace Fourberie
         private bool ActionScam_cond(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Conversation;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-            CampaignTime ApexoHAPexo;
-            var ApexoHApexoHw = this.townscamtiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-            if (ApexoHApexoHw)
+            bool disableoption = false;
+            bool returnresult = true;
+            TextObject disablereason = new TextObject("OK", null);
+            CampaignTime lastTime;
+            if (this.townscamtiming.TryGetValue(Settlement.CurrentSettlement.Town, out lastTime))
             {
-                int ApexoHApexo = 5;
-                var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                if (ApexoHApexoHA)
+                int waitDays = 5;
+                var tooSoon = CampaignTime.Now.ToDays - lastTime.ToDays < waitDays;
+                double elapsedDays = Math.Round(CampaignTime.Now.ToDays - lastTime.ToDays, 1);
+                double remainingDays = waitDays - elapsedDays;
+                if (tooSoon)
                 {
-                    ApexoH = true;
-                    APexo = false;
-                    ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                    disableoption = true;
+                    returnresult = false;
+                    disablereason = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", remainingDays.ToString());
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            return MenuHelper.SetOptionProperties(args, returnresult, disableoption, disablereason);
         }
 
         // tribute
         private bool ActionTribute_cond(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
+            bool disableoption = false;
+            bool returnresult = true;
+            TextObject disablereason = new TextObject("OK", null);
             
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 8;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
+            var gangleader = GangLeaderPowerInSettlement();
+            this._gangLeader = gangleader;
+            if (gangleader == null) return false;
+            int limitrel = 8;
+            if (CharacterRelationManager.GetHeroRelation(Hero.MainHero, gangleader) < limitrel - 1)
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
+                disableoption = true;
+                returnresult = false;
+                disablereason = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", limitrel.ToString()).SetTextVariable("GANGLEAD", gangleader.Name.ToString());
             } else
             {
-                CampaignTime ApexoHAPexo;
-                var ApexoHApexoHw = this.towntributetiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                if (ApexoHApexoHw)
+                CampaignTime lastTime;
+                if (this.towntributetiming.TryGetValue(Settlement.CurrentSettlement.Town, out lastTime))
                 {
-                    int ApexoHApexo = 15;
-                    var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                    double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                    double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                    if (ApexoHApexoHA)
+                    int waitDays = 15;
+                    var tooSoon = CampaignTime.Now.ToDays - lastTime.ToDays < waitDays;
+                    double elapsedDays = Math.Round(CampaignTime.Now.ToDays - lastTime.ToDays, 1);
+                    double remainingDays = waitDays - elapsedDays;
+                    if (tooSoon)
                     {
-                        ApexoH = true;
-                        APexo = false;
-                        ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                        disableoption = true;
+                        returnresult = false;
+                        disablereason = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", remainingDays.ToString());
                     }
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            return MenuHelper.SetOptionProperties(args, returnresult, disableoption, disablereason);
         }
 
         // exto
         private bool ActionExto_cond(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
+            bool disableoption = false;
+            bool returnresult = true;
+            TextObject disablereason = new TextObject("OK", null);
 
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 12;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
+            var gangleader = GangLeaderPowerInSettlement();
+            this._gangLeader = gangleader;
+            if (gangleader == null) return false;
+            int limitrel = 12;
+            if (CharacterRelationManager.GetHeroRelation(Hero.MainHero, gangleader) < limitrel - 1)
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
+                disableoption = true;
+                returnresult = false;
+                disablereason = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", limitrel.ToString()).SetTextVariable("GANGLEAD", gangleader.Name.ToString());
             } else
             {
                 if (this._extovillage != null)
                 {
-                    ApexoH = true;
-                    APexo = false;
-                    ApexoHMW = new TextObject("{=FoEx03}You have to go to {EXTOVILL} and give locals a lesson.", null).SetTextVariable("EXTOVILL", this._extovillage.ToString());
+                    disableoption = true;
+                    returnresult = false;
+                    disablereason = new TextObject("{=FoEx03}You have to go to {EXTOVILL} and give locals a lesson.", null).SetTextVariable("EXTOVILL", this._extovillage.ToString());
                 }
                 else
                 {
-                    CampaignTime ApexoHAPexo;
-                    var ApexoHApexoHw = this.townextotiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                    if (ApexoHApexoHw)
+                    CampaignTime lastTime;
+                    if (this.townextotiming.TryGetValue(Settlement.CurrentSettlement.Town, out lastTime))
                     {
-                        int ApexoHApexo = 15;
-                        var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                        double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                        double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                        if (ApexoHApexoHA)
+                        int waitDays = 15;
+                        var tooSoon = CampaignTime.Now.ToDays - lastTime.ToDays < waitDays;
+                        double elapsedDays = Math.Round(CampaignTime.Now.ToDays - lastTime.ToDays, 1);
+                        double remainingDays = waitDays - elapsedDays;
+                        if (tooSoon)
                         {
-                            ApexoH = true;
-                            APexo = false;
-                            ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                            disableoption = true;
+                            returnresult = false;
+                            disablereason = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", remainingDays.ToString());
                         }
                     }
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            return MenuHelper.SetOptionProperties(args, returnresult, disableoption, disablereason);
         }
 
         // rob
         private bool ActionRob_cond(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
+            bool disableoption = false;
+            bool returnresult = true;
+            TextObject disablereason = new TextObject("OK", null);
 
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 16;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
+            var gangleader = GangLeaderPowerInSettlement();
+            this._gangLeader = gangleader;
+            if (gangleader == null) return false;
+            int limitrel = 16;
+            if (CharacterRelationManager.GetHeroRelation(Hero.MainHero, gangleader) < limitrel - 1)
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
+                disableoption = true;
+                returnresult = false;
+                disablereason = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", limitrel.ToString()).SetTextVariable("GANGLEAD", gangleader.Name.ToString());
             } else
             {
                 if (this._robcastle != null)
                 {
-                    ApexoH = true;
-                    APexo = false;
-                    ApexoHMW = new TextObject("{=FoRob03}Go to {ROBCAST} and meet your contact around the backstreets.", null).SetTextVariable("ROBCAST", this._robcastle.ToString());
+                    disableoption = true;
+                    returnresult = false;
+                    disablereason = new TextObject("{=FoRob03}Go to {ROBCAST} and meet your contact around the backstreets.", null).SetTextVariable("ROBCAST", this._robcastle.ToString());
                 }
                 else
                 {
-                    CampaignTime ApexoHAPexo;
-                    var ApexoHApexoHw = this.townrobtiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                    if (ApexoHApexoHw)
+                    CampaignTime lastTime;
+                    if (this.townrobtiming.TryGetValue(Settlement.CurrentSettlement.Town, out lastTime))
                     {
-                        int ApexoHApexo = 15;
-                        var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                        double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                        double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                        if (ApexoHApexoHA)
+                        int waitDays = 15;
+                        var tooSoon = CampaignTime.Now.ToDays - lastTime.ToDays < waitDays;
+                        double elapsedDays = Math.Round(CampaignTime.Now.ToDays - lastTime.ToDays, 1);
+                        double remainingDays = waitDays - elapsedDays;
+                        if (tooSoon)
                         {
-                            ApexoH = true;
-                            APexo = false;
-                            ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                            disableoption = true;
+                            returnresult = false;
+                            disablereason = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", remainingDays.ToString());
                         }
                     }
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            return MenuHelper.SetOptionProperties(args, returnresult, disableoption, disablereason);
         }
 
         // carambush
         private bool ActionCarambush_cond(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveGoods;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
+            bool disableoption = false;
+            bool returnresult = true;
+            TextObject disablereason = new TextObject("OK", null);
 
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 20;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
+            var gangleader = GangLeaderPowerInSettlement();
+            this._gangLeader = gangleader;
+            if (gangleader == null) return false;
+            int limitrel = 20;
+            if (CharacterRelationManager.GetHeroRelation(Hero.MainHero, gangleader) < limitrel - 1)
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
+                disableoption = true;
+                returnresult = false;
+                disablereason = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", limitrel.ToString()).SetTextVariable("GANGLEAD", gangleader.Name.ToString());
             } else
             {
-                CampaignTime ApexoHAPexo;
-                var ApexoHApexoHw = this.towncarambushtiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                if (ApexoHApexoHw)
+                CampaignTime lastTime;
+                if (this.towncarambushtiming.TryGetValue(Settlement.CurrentSettlement.Town, out lastTime))
                 {
-                    int ApexoHApexo = 30;
-                    var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                    double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                    double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                    if (ApexoHApexoHA)
+                    int waitDays = 30;
+                    var tooSoon = CampaignTime.Now.ToDays - lastTime.ToDays < waitDays;
+                    double elapsedDays = Math.Round(CampaignTime.Now.ToDays - lastTime.ToDays, 1);
+                    double remainingDays = waitDays - elapsedDays;
+                    if (tooSoon)
                     {
-                        ApexoH = true;
-                        APexo = false;
-                        ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                        disableoption = true;
+                        returnresult = false;
+                        disablereason = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", remainingDays.ToString());
                     }
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            return MenuHelper.SetOptionProperties(args, returnresult, disableoption, disablereason);
         }
 
         // dominate
         private bool ActionDomi_cond(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.TroopSelection;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
+            bool disableoption = false;
+            bool returnresult = true;
+            TextObject disablereason = new TextObject("OK", null);
 
-            var findu = GangLeaderPowerInSettlement();
-            this._gangLeader = findu;
-            if (findu == null) return false;
-            int finda = 40;
-            bool finds = CharacterRelationManager.GetHeroRelation(Hero.MainHero, findu) >= finda - 1;
-            if (!finds)
+            var gangleader = GangLeaderPowerInSettlement();
+            this._gangLeader = gangleader;
+            if (gangleader == null) return false;
+            int limitrel = 40;
+            if (CharacterRelationManager.GetHeroRelation(Hero.MainHero, gangleader) < limitrel - 1)
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", finda.ToString()).SetTextVariable("GANGLEAD", findu.Name.ToString());
+                disableoption = true;
+                returnresult = false;
+                disablereason = new TextObject("{=FoCom19}You need a relation of {LIMITREL}+ with {GANGLEAD}.", null).SetTextVariable("LIMITREL", limitrel.ToString()).SetTextVariable("GANGLEAD", gangleader.Name.ToString());
             } else
             {
-                CampaignTime ApexoHAPexo;
-                var ApexoHApexoHw = this.towndomitiming.TryGetValue(Settlement.CurrentSettlement.Town, out ApexoHAPexo);
-                if (ApexoHApexoHw)
+                CampaignTime lastTime;
+                if (this.towndomitiming.TryGetValue(Settlement.CurrentSettlement.Town, out lastTime))
                 {
-                    int ApexoHApexo = 50;
-                    var ApexoHApexoHA = CampaignTime.Now.ToDays - ApexoHAPexo.ToDays < ApexoHApexo;
-                    double ApexoHApexoHAputra = Math.Round(CampaignTime.Now.ToDays - ApexoHAPexo.ToDays, 1);
-                    double ApexoHApexoHAla = (double)ApexoHApexo - ApexoHApexoHAputra;
-                    if (ApexoHApexoHA)
+                    int waitDays = 50;
+                    var tooSoon = CampaignTime.Now.ToDays - lastTime.ToDays < waitDays;
+                    double elapsedDays = Math.Round(CampaignTime.Now.ToDays - lastTime.ToDays, 1);
+                    double remainingDays = waitDays - elapsedDays;
+                    if (tooSoon)
                     {
-                        ApexoH = true;
-                        APexo = false;
-                        ApexoHMW = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", ApexoHApexoHAla.ToString());
+                        disableoption = true;
+                        returnresult = false;
+                        disablereason = new TextObject("{=FoCom16}You must wait {WAITCHCK} day(s).", null).SetTextVariable("WAITCHCK", remainingDays.ToString());
                     }
                 }
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            return MenuHelper.SetOptionProperties(args, returnresult, disableoption, disablereason);
         }
 
         // hire scan
         private bool ActionScan_cond(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Craft;
-            bool ApexoH = false;
-            bool APexo = true;
-            TextObject ApexoHMW = new TextObject("OK", null);
-            var hitayoru = Settlement.CurrentSettlement.Town.OwnerClan.Influence < 100;
-            if (hitayoru)
+            bool disableoption = false;
+            bool returnresult = true;
+            TextObject disablereason = new TextObject("OK", null);
+            if (Settlement.CurrentSettlement.Town.OwnerClan.Influence < 100)
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoScan11}The owner of this town is not influential.", null);
+                disableoption = true;
+                returnresult = false;
+                disablereason = new TextObject("{=FoScan11}The owner of this town is not influential.", null);
             }
             if (!Settlement.CurrentSettlement.OwnerClan.MapFaction.IsAtWarWith(Hero.MainHero.Clan.MapFaction))
             {
-                ApexoH = true;
-                APexo = false;
-                ApexoHMW = new TextObject("{=FoScan12}Only available in enemy towns.", null);
+                disableoption = true;
+                returnresult = false;
+                disablereason = new TextObject("{=FoScan12}Only available in enemy towns.", null);
             }
-            return MenuHelper.SetOptionProperties(args, APexo, ApexoH, ApexoHMW);
+            return MenuHelper.SetOptionProperties(args, returnresult, disableoption, disablereason);
         }
 
         private static bool ActionSabotage(MenuCallbackArgs args)
