@@ -50,7 +50,7 @@ namespace Fourberie
                     InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoSabo01}Foodstock sabotage", null).ToString(), new TextObject("{=FoSabo07}Do you want to spend {SABOFEE} points to scheme a sabotage (you have {VILLAINY})? Your target is {SABTARG} and it will take {PROSPERO} hour(s) before completion.", null).SetTextVariable("SABOFEE", num.ToString()).SetTextVariable("VILLAINY", this._villainy.ToString()).SetTextVariable("SABTARG", this._targetsab.ToString()).SetTextVariable("PROSPERO", num2.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah", null).ToString(), new TextObject("{=FoCom25}Not now", null).ToString(), delegate ()
                     {
                         this._villainy -= num;
-                        this._profitambush = 1;
+                        this._sabotageKind = 1;
                         this.StartTimerAction8();
                     }, delegate ()
                     {
@@ -75,7 +75,7 @@ namespace Fourberie
                     InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoSabo04}Sap the wall", null).ToString(), new TextObject("{=FoSabo07}Do you want to spend {SABOFEE} points to scheme a sabotage (you have {VILLAINY})? Your target is {SABTARG} and it will take {PROSPERO} hour(s) before completion.", null).SetTextVariable("SABOFEE", num.ToString()).SetTextVariable("VILLAINY", this._villainy.ToString()).SetTextVariable("SABTARG", this._targetsab.ToString()).SetTextVariable("PROSPERO", num2.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah", null).ToString(), new TextObject("{=FoCom25}Not now", null).ToString(), delegate ()
                     {
                         this._villainy -= num;
-                        this._profitambush = 3;
+                        this._sabotageKind = 3;
                         this.StartTimerAction8();
                     }, delegate ()
                     {
@@ -100,7 +100,7 @@ namespace Fourberie
                     InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoSabo05}Poison the water", null).ToString(), new TextObject("{=FoSabo07}Do you want to spend {SABOFEE} points to scheme a sabotage (you have {VILLAINY})? Your target is {SABTARG} and it will take {PROSPERO} hour(s) before completion.", null).SetTextVariable("SABOFEE", num.ToString()).SetTextVariable("VILLAINY", this._villainy.ToString()).SetTextVariable("SABTARG", this._targetsab.ToString()).SetTextVariable("PROSPERO", num2.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah", null).ToString(), new TextObject("{=FoCom25}Not now", null).ToString(), delegate ()
                     {
                         this._villainy -= num;
-                        this._profitambush = 2;
+                        this._sabotageKind = 2;
                         this.StartTimerAction8();
                     }, delegate ()
                     {
@@ -189,7 +189,7 @@ namespace Fourberie
                     {
                         Hero.MainHero.Clan.Influence += 25f;
                     }
-                    switch (this._profitambush)
+                    switch (this._sabotageKind)
                     {
                         case 1:
                             {
@@ -277,7 +277,7 @@ namespace Fourberie
         }
         void DailyTickX()
         {
-            foreach (Settlement settlement in this._trialcheck1)
+            foreach (Settlement settlement in this._takenTowns)
             {
                 List<Hero> heroesWithoutParty = settlement.HeroesWithoutParty;
                 foreach (Hero hero in heroesWithoutParty)
@@ -297,7 +297,7 @@ namespace Fourberie
 
         void DailyTickF()
         {
-            foreach (Settlement settlement in this._trialcheck1)
+            foreach (Settlement settlement in this._takenTowns)
             {
                 foreach (Hero hero in settlement.HeroesWithoutParty)
                 {

@@ -17,7 +17,7 @@ namespace Fourberie
         // WEEKLY TICK Income
         private void WeeklyTickF()
         {
-            foreach (var settlement in _trialcheck3)
+            foreach (var settlement in _partnershipTowns)
             {
                 var prosperitySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
                 var roguerySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
@@ -35,7 +35,7 @@ namespace Fourberie
                     towndomitiming.Add(settlement.Town, CampaignTime.Now);
                 }
             }
-            foreach (var settlement in _trialcheck2)
+            foreach (var settlement in _tributeTowns)
             {
                 var prosperitySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item3);
                 var roguerySum = _accounting.Where(x => x.Item1 == settlement).Sum(item => item.Item4);
@@ -58,15 +58,15 @@ namespace Fourberie
                     if (CampaignTime.Now.ToDays - lastTime.ToDays > 21)
                     {
                         InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoGaTr13}You have left {SETTLE} without a companion for a too long time and lost your right for tribute").SetTextVariable("SETTLE", settlement.ToString()).ToString()));
-                        _trialcheck1.Remove(settlement);
+                        _takenTowns.Remove(settlement);
                     }
                 }
             }
             _accounting.Clear();
-            for (var i = _trialcheck2.Count - 1; i >= 0; i--) {
-                if(!_trialcheck1.Contains(_trialcheck2[i]))
+            for (var i = _tributeTowns.Count - 1; i >= 0; i--) {
+                if(!_takenTowns.Contains(_tributeTowns[i]))
                 {
-                    _trialcheck2.RemoveAt(i);
+                    _tributeTowns.RemoveAt(i);
                 }
             }
         }
@@ -74,7 +74,7 @@ namespace Fourberie
         // Partner fee
         private void partnerfee()
         {
-            if(_trialcheck3.Contains(Settlement.CurrentSettlement))
+            if(_partnershipTowns.Contains(Settlement.CurrentSettlement))
             {
                 this._partnerfee = 4;
             } else

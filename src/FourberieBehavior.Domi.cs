@@ -50,11 +50,11 @@ namespace Fourberie
             }, GameOverlays.MenuOverlayType.SettlementWithBoth);
             campaignGameSystemStarter.AddGameMenuOption("town_domideal", "town_fourb_back", "{=FoGaTr06}A partnership: share the business", BackCondition, delegate
             {
-                DomiDeal(_trialcheck3);
+                DomiDeal(_partnershipTowns);
             });
             campaignGameSystemStarter.AddGameMenuOption("town_domideal", "town_fourb_back", "{=FoGaTr10}Only money matters", BackCondition, delegate
             {
-                DomiDeal(_trialcheck2);
+                DomiDeal(_tributeTowns);
             });
         }
 
@@ -62,7 +62,7 @@ namespace Fourberie
         {
             Settlement settlement = Settlement.CurrentSettlement;
             deal.Add(settlement);
-            _trialcheck1.Add(settlement);
+            _takenTowns.Add(settlement);
             towndomitiming.Remove(settlement.Town);
             towndomitiming.Add(settlement.Town, CampaignTime.Now);
             CharacterObject companion = PartyBase.MainParty.MemberRoster.GetTroopRoster().Select(t => t.Character).FirstOrDefault(c => c.IsHero && c.HeroObject.IsPlayerCompanion);

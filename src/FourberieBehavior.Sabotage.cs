@@ -42,7 +42,7 @@ namespace Fourberie
 									() =>
 									{
 										_villainy -= sabofee;
-										_profitambush = 1;
+										_sabotageKind = 1;
 										StartTimerAction2();
 									},
 									() =>
@@ -84,7 +84,7 @@ namespace Fourberie
 									() =>
 									{
 										_villainy -= sabofee;
-										_profitambush = 3;
+										_sabotageKind = 3;
 										StartTimerAction2();
 									},
 									() =>
@@ -126,7 +126,7 @@ namespace Fourberie
 									() =>
 									{
 										_villainy -= sabofee;
-										_profitambush = 2;
+										_sabotageKind = 2;
 										StartTimerAction2();
 									},
 									() =>
@@ -173,7 +173,7 @@ namespace Fourberie
 						{
 							Hero.MainHero.Clan.Influence += 25f;
 						}
-						switch (_profitambush)
+						switch (_sabotageKind)
 						{
 							case 1:
 								int foodreduction = (int)Settlement.CurrentSettlement.Town.FoodStocks;

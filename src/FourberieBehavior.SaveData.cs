@@ -26,9 +26,9 @@ namespace Fourberie
         [SaveableField(3932)]
         private List<TroopRosterElement> _playerPrisonersF = new List<TroopRosterElement>();
         private List<Tuple<string, Settlement, Hero, Clan, int, int, int>> _blhealth = new List<Tuple<string, Settlement, Hero, Clan, int, int, int>>();
-        private List<Settlement> _trialcheck1 = new List<Settlement>();
-        private List<Settlement> _trialcheck2 = new List<Settlement>();
-        private List<Settlement> _trialcheck3 = new List<Settlement>();
+        private List<Settlement> _takenTowns = new List<Settlement>();
+        private List<Settlement> _tributeTowns = new List<Settlement>();
+        private List<Settlement> _partnershipTowns = new List<Settlement>();
 
         private Dictionary<Town, CampaignTime> townscamtiming = new Dictionary<Town, CampaignTime>();
         private Dictionary<Town, CampaignTime> towntributetiming = new Dictionary<Town, CampaignTime>();
@@ -117,9 +117,9 @@ namespace Fourberie
             dataStore.SyncData("fourberielastscamtime", ref townscamtiming);
             dataStore.SyncData("fourberiedomitime", ref towndomitiming);
 
-            dataStore.SyncData("trialcheck1", ref _trialcheck1);
-            dataStore.SyncData("trialcheck2", ref _trialcheck2);
-            dataStore.SyncData("trialcheck3", ref _trialcheck3);
+            dataStore.SyncData("trialcheck1", ref _takenTowns);
+            dataStore.SyncData("trialcheck2", ref _tributeTowns);
+            dataStore.SyncData("trialcheck3", ref _partnershipTowns);
             dataStore.SyncData("fourberievillainy", ref _villainy);
             dataStore.SyncData("fequipbck", ref _equipbckup);
             dataStore.SyncData("fequipbck2", ref _equipbckup2);

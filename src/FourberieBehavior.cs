@@ -28,7 +28,7 @@ namespace Fourberie
         [SaveableFieldAttribute(3923)]
         private bool _getsomehelp = false;
         private float _duration;
-        private int _profitambush;
+        private int _sabotageKind;
         private int _partnerfee;
         [SaveableFieldAttribute(3924)]
         private Equipment _equipbckup;
@@ -54,7 +54,7 @@ namespace Fourberie
         private int _recruitlvl;
         [SaveableFieldAttribute(3933)]
         private Settlement _targetsab;
-        private bool _comareachk;
+        private bool _alleyAttacked;
 
         public override void RegisterEvents()
         {
@@ -87,17 +87,17 @@ namespace Fourberie
                 if (party != null && party.IsMainParty && _processchck == false)
                 {
                     // gang's help
-                    _comareachk = false;
+                    _alleyAttacked = false;
                     foreach (var item in Campaign.Current.LogEntryHistory.GameActionLogs)
                     {
                         if (item is PlayerAttackAlleyLogEntry)
                         {
                             PlayerAttackAlleyLogEntry temp = (PlayerAttackAlleyLogEntry)item;
                             if (temp.Location == Settlement.CurrentSettlement)
-                                _comareachk = true;
+                                _alleyAttacked = true;
                         }
                     }
-                    if (_comareachk == false)
+                    if (_alleyAttacked == false)
                     {
                         if (settlement.OwnerClan.MapFaction.IsAtWarWith(Hero.MainHero.Clan.MapFaction) || settlement.OwnerClan.MapFaction != Hero.MainHero.Clan.MapFaction && settlement.MapFaction.MainHeroCrimeRating > 30f)  // FISNG cannot enter enemy towns, and 30% crime rate is enough to trigger entrance popup
                         {
