@@ -123,7 +123,7 @@ namespace Fourberie
                 {
                     InformationManager.ShowInquiry(new InquiryData(new TextObject("{=FoSabo12}Send raiders", null).ToString(), new TextObject("{=FoSabo13}Use {SABOFEE} points (you have {VILLAINY}) to call out some bandits to start raiding this village?", null).SetTextVariable("SABOFEE", num.ToString()).SetTextVariable("VILLAINY", this._villainy.ToString()).ToString(), true, true, new TextObject("{=FoCom02}Yeah", null).ToString(), new TextObject("{=FoCom25}Not now", null).ToString(), delegate ()
                     {
-                        Settlement cultparty = SettlementHelper.FindNearestSettlement((Settlement x) => !x.IsTown && !x.IsCastle && !x.IsVillage, null);
+                        Settlement hideout = SettlementHelper.FindNearestSettlement((Settlement x) => !x.IsTown && !x.IsCastle && !x.IsVillage, null);
                         this._startTime = CampaignTime.Now;
                         this._villainy -= num;
                         Settlement currentSettlement = Settlement.CurrentSettlement;
@@ -134,9 +134,9 @@ namespace Fourberie
                         int num4 = num3 + 5;
                         string stringId = Settlement.CurrentSettlement.StringId;
                         string text = Campaign.CurrentTime.ToString();
-                        MobileParty mobileParty = BanditPartyComponent.CreateLooterParty("Raid_" + text, Clan.BanditFactions.FirstOrDefault((Clan x) => x.Culture == cultparty.Culture), cultparty, false);
-                        partyTemplateObject.Stacks.Add(new PartyTemplateStack(CharacterObject.All.FirstOrDefault((CharacterObject tx) => tx.Occupation == Occupation.Bandit && tx.Level == 21 && tx.Culture == cultparty.Culture), num3, num4));
-                        partyTemplateObject.Stacks.Add(new PartyTemplateStack(CharacterObject.All.FirstOrDefault((CharacterObject ty) => ty.Occupation == Occupation.Bandit && ty.Level == 26 && ty.Culture == cultparty.Culture), 1, 1));
+                        MobileParty mobileParty = BanditPartyComponent.CreateLooterParty("Raid_" + text, Clan.BanditFactions.FirstOrDefault((Clan x) => x.Culture == hideout.Culture), hideout, false);
+                        partyTemplateObject.Stacks.Add(new PartyTemplateStack(CharacterObject.All.FirstOrDefault((CharacterObject tx) => tx.Occupation == Occupation.Bandit && tx.Level == 21 && tx.Culture == hideout.Culture), num3, num4));
+                        partyTemplateObject.Stacks.Add(new PartyTemplateStack(CharacterObject.All.FirstOrDefault((CharacterObject ty) => ty.Occupation == Occupation.Bandit && ty.Level == 26 && ty.Culture == hideout.Culture), 1, 1));
                         mobileParty.InitializeMobileParty(partyTemplateObject, currentSettlement.GetPosition2D, 5f, 1f, -1);
                         int num5 = 0;
                         foreach (ItemRosterElement itemRosterElement in mobileParty.ItemRoster)
@@ -174,11 +174,11 @@ namespace Fourberie
                 return true;
             }, delegate (MenuCallbackArgs args)
             {
-                System.Random advendice = new System.Random();
-                float disch = (float)advendice.Next(1, 101);
+                System.Random random = new System.Random();
+                float chance = random.Next(1, 101);
                 float num = (float)Hero.MainHero.GetSkillValue(DefaultSkills.Roguery);
                 float num2 = num / 12f;
-                bool flag = disch + num2 >= 25f;
+                bool flag = chance + num2 >= 25f;
                 if (flag)
                 {
                     Hero.MainHero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, 250f);
@@ -288,8 +288,8 @@ namespace Fourberie
                         int skillValue = hero.GetSkillValue(TaleWorlds.Core.DefaultSkills.Roguery);
                         hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)MBRandom.RandomInt(10, 100));
                         hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)MBRandom.RandomInt(10, 100));
-                        int speeddrink = (int)settlement.Town.Prosperity / 100;
-                        this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, speeddrink, skillValue));
+                        int prosperityShare = (int)settlement.Town.Prosperity / 100;
+                        this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, prosperityShare, skillValue));
                     }
                 }
             }
@@ -307,8 +307,8 @@ namespace Fourberie
                         int skillValue = hero.GetSkillValue(TaleWorlds.Core.DefaultSkills.Roguery);
                         hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)MBRandom.RandomInt(10, 100));
                         hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)MBRandom.RandomInt(10, 100));
-                        int speeddrink = (int)settlement.Town.Prosperity / 100;
-                        this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, speeddrink, skillValue));
+                        int prosperityShare = (int)settlement.Town.Prosperity / 100;
+                        this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, prosperityShare, skillValue));
                     }
                 }
             }

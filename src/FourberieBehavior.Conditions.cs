@@ -221,12 +221,12 @@ namespace Fourberie
             args.optionLeaveType = GameMenuOption.LeaveType.ForceToGiveTroops;
             return Settlement.CurrentSettlement.OwnerClan != Hero.MainHero.Clan && !Settlement.CurrentSettlement.OwnerClan.IsRebelClan && Hero.MainHero.PartyBelongedTo.Army == null;
         }
-        private static bool PlayerIsNotOwner2(MenuCallbackArgs args)
+        private static bool TradeCondition(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Trade;
             return true;
         }
-        private static bool PlayerIsNotOwner3(MenuCallbackArgs args)
+        private static bool RecruitCondition(MenuCallbackArgs args)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Recruit;
             return true;

@@ -19,7 +19,7 @@ namespace Fourberie
 
         void MenuHideF(CampaignGameStarter campaignGameSystemStarter)
         {
-            campaignGameSystemStarter.AddGameMenuOption("hideout_place", "hide_visitfourberie", "{=FoMa01}Fourberie", PlayerIsNotOwner2, delegate (MenuCallbackArgs args)
+            campaignGameSystemStarter.AddGameMenuOption("hideout_place", "hide_visitfourberie", "{=FoMa01}Fourberie", TradeCondition, delegate (MenuCallbackArgs args)
             {
                 GameMenu.SwitchToMenu("hideout_fourberie");
             }, false, 1, false);
@@ -39,7 +39,7 @@ namespace Fourberie
 
 
 
-            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "hideout_visitfourberie", "{=FoMa05}Recruit 5 bandits", PlayerIsNotOwner3, delegate (MenuCallbackArgs args)
+            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "hideout_visitfourberie", "{=FoMa05}Recruit 5 bandits", RecruitCondition, delegate (MenuCallbackArgs args)
             {
                 int limitvil = 2; 
             
@@ -88,8 +88,8 @@ namespace Fourberie
 
             campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie2", "hideout_visitfourberie", "{=FoCom02}Yeah", BackCondition, delegate (MenuCallbackArgs args)
             {
-int amtrcrt = this._recruitparty.Party.NumberOfAllMembers;
-if(amtrcrt < (this._recruitck - this._limitrecruit))
+int remaining = this._recruitparty.Party.NumberOfAllMembers;
+if(remaining < (this._recruitck - this._limitrecruit))
 {
      PartyBase.MainParty.MemberRoster.RemoveIf((TroopRosterElement y) => !y.Character.IsPlayerCharacter);
     this.TroopCopyBack();
@@ -108,7 +108,7 @@ new TextObject("{=FoCom10}Not really").ToString(),
                 }
             }, false, 1, false);
 
-            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "hideout_visitfourberie", "{=FoMa08}Recruit 10 bandits", PlayerIsNotOwner3, delegate (MenuCallbackArgs args)
+            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "hideout_visitfourberie", "{=FoMa08}Recruit 10 bandits", RecruitCondition, delegate (MenuCallbackArgs args)
             {
                 int limitvil = 3; 
             
@@ -153,7 +153,7 @@ new TextObject("{=FoCom10}Not really").ToString(),
                     }
             }, false, 1, false);
             
-            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "town_visitfourberie", "{=FoMa04}Heal your wounds", PlayerIsNotOwner2, delegate (MenuCallbackArgs args)
+            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "town_visitfourberie", "{=FoMa04}Heal your wounds", TradeCondition, delegate (MenuCallbackArgs args)
             {
                 int limitvil = 1; 
             
@@ -174,12 +174,12 @@ new TextObject("{=FoCom10}Not really").ToString(),
                                 , true, true, new TextObject("{=FoCom02}Yeah").ToString(), new TextObject("{=FoCom03}Nah, I'm good").ToString(), delegate ()
                                 {
                               
-                                    Hero maintf = Hero.MainHero;
-                                    if (!maintf.IsHealthFull())
+                                    Hero mainhero = Hero.MainHero;
+                                    if (!mainhero.IsHealthFull())
                                     {
                                         this._villainy -= limitvil;
-                                        int num2 = maintf.MaxHitPoints - maintf.HitPoints;
-                                        maintf.HitPoints += num2;
+                                        int missing = mainhero.MaxHitPoints - mainhero.HitPoints;
+                                        mainhero.HitPoints += missing;
                                          Hero.MainHero.AddSkillXp(DefaultSkills.Medicine, 1000);
                                     }
                                 }, delegate ()
@@ -188,7 +188,7 @@ new TextObject("{=FoCom10}Not really").ToString(),
                     }
             }, false, 1, false);
 
-            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "town_visitfourberie", "{=FoMa12}Make a villainy deal", PlayerIsNotOwner2, delegate (MenuCallbackArgs args)
+            campaignGameSystemStarter.AddGameMenuOption("hideout_fourberie", "town_visitfourberie", "{=FoMa12}Make a villainy deal", TradeCondition, delegate (MenuCallbackArgs args)
             {
                 
                   this.PrisonerCutCopy();
@@ -199,10 +199,10 @@ new TextObject("{=FoCom10}Not really").ToString(),
             
             campaignGameSystemStarter.AddGameMenu("hideout_dealf", "{=FoMa13}Are you done with your deal?", delegate (MenuCallbackArgs args) { }, GameOverlays.MenuOverlayType.None, GameMenu.MenuFlags.None, null);
 
-            campaignGameSystemStarter.AddGameMenuOption("hideout_dealf", "town_visitfourberie", "{=FoCom02}Yeah", PlayerIsNotOwner2, delegate (MenuCallbackArgs args)
+            campaignGameSystemStarter.AddGameMenuOption("hideout_dealf", "town_visitfourberie", "{=FoCom02}Yeah", TradeCondition, delegate (MenuCallbackArgs args)
             {
-int prisamt = Settlement.CurrentSettlement.Party.PrisonRoster.TotalHeroes;
-if(prisamt>0) 
+int nobles = Settlement.CurrentSettlement.Party.PrisonRoster.TotalHeroes;
+if(nobles>0) 
 {
     Settlement.CurrentSettlement.Party.PrisonRoster.Reset();
     PartyBase.MainParty.PrisonRoster.Reset();
@@ -214,8 +214,8 @@ new TextObject("{=FoCom10}Not really").ToString(),
                                 , true, false, new TextObject("{=FoCom01}Okay").ToString(), "", null, null, ""), false);
     PartyScreenManager.OpenScreenAsManagePrisoners();
 } else {
-int prissize = Settlement.CurrentSettlement.Party.PrisonRoster.TotalManCount;
-if(prissize<5)
+int prisoners = Settlement.CurrentSettlement.Party.PrisonRoster.TotalManCount;
+if(prisoners<5)
 {
     Settlement.CurrentSettlement.Party.PrisonRoster.Reset();
     PartyBase.MainParty.PrisonRoster.Reset();
@@ -230,7 +230,7 @@ new TextObject("{=FoCom10}Not really").ToString(),
 else 
 {
 Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 100);
-int villainypoints = Convert.ToInt32(prissize/5);
+int villainypoints = prisoners/5;
 this._villainy += villainypoints;
 InformationManager.DisplayMessage(new InformationMessage(new TextObject("{=FoMa16}You got {VILLAINY} points").SetTextVariable("VILLAINY", villainypoints.ToString()).ToString()));
 this._playerPrisonersF.Clear();
@@ -240,7 +240,7 @@ Settlement.CurrentSettlement.Party.PrisonRoster.Reset();
 }
             }, false, 1, false);
 
-            campaignGameSystemStarter.AddGameMenuOption("hideout_dealf", "town_visitfourberie", "{=FoMa17}Just forget it, I'll come back later", PlayerIsNotOwner2, delegate (MenuCallbackArgs args)
+            campaignGameSystemStarter.AddGameMenuOption("hideout_dealf", "town_visitfourberie", "{=FoMa17}Just forget it, I'll come back later", TradeCondition, delegate (MenuCallbackArgs args)
             {
                 Settlement.CurrentSettlement.Party.PrisonRoster.Reset();
                     PartyBase.MainParty.PrisonRoster.Reset();
@@ -290,21 +290,21 @@ Settlement.CurrentSettlement.Party.PrisonRoster.Reset();
             {
                  this.townscamtiming.Remove(Settlement.CurrentSettlement.Town);
                  this.townscamtiming.Add(Settlement.CurrentSettlement.Town, CampaignTime.Now);
-                Hero mv3 = this.GangLeaderPowerInSettlement();
+                Hero gangleader = this.GangLeaderPowerInSettlement();
                 Random rand = new Random();
                 int result = rand.Next(0, 7)*10;
                 int prosp = (int)Settlement.CurrentSettlement.Town.Prosperity;
                 int gain = 523 - (prosp/100);
                   int loss = gain/2;
                 
-int roguerylvlmax1 = Hero.MainHero.GetSkillValue(DefaultSkills.Roguery);
-int roguelvl1 = Math.Min(roguerylvlmax1/5, 25);
+int roguerySkill = Hero.MainHero.GetSkillValue(DefaultSkills.Roguery);
+int rogueryBonus = Math.Min(roguerySkill/5, 25);
                     
-                    if (result+roguelvl1 >= 40)
+                    if (result+rogueryBonus >= 40)
                     {
                         this._villainy += 1;
                         ChangeCrimeRatingAction.Apply(Settlement.CurrentSettlement.MapFaction, 3f, true);
-                          ChangeRelationAction.ApplyPlayerRelation(mv3, 1, true, true);
+                          ChangeRelationAction.ApplyPlayerRelation(gangleader, 1, true, true);
                         Settlement.CurrentSettlement.Town.Security -= 1f;
                         Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 250);
                         Hero.MainHero.AddSkillXp(DefaultSkills.Charm, 250);

@@ -234,18 +234,18 @@ namespace Fourberie
         {
             this._processchck = true;
 			
-            MobileParty zambo = MBObjectManager.Instance.CreateObject<MobileParty>("town_encounter_riotfight_party");
-            zambo.InitializeMobileParty(new TroopRoster(zambo.Party), new TroopRoster(zambo.Party), Settlement.CurrentSettlement.GatePosition, 1f, 0f);
-            zambo.SetCustomName(new TextObject("Garrison assault"));
-            zambo.MemberRoster.AddToCounts(Enumerable.FirstOrDefault<CharacterObject>(CharacterObject.All, (CharacterObject t) => t.IsSoldier && t.IsInfantry && t.Level == 16 && t.Culture == Settlement.CurrentSettlement.Culture), 6, true, 0, 0, true, -1);
-            zambo.MemberRoster.AddToCounts(Enumerable.FirstOrDefault<CharacterObject>(CharacterObject.All, (CharacterObject t) => t.IsSoldier && t.IsInfantry && t.Level == 21 && t.Culture == Settlement.CurrentSettlement.Culture), 2, true, 0, 0, true, -1);
-            zambo.MemberRoster.AddToCounts(Enumerable.FirstOrDefault<CharacterObject>(CharacterObject.All, (CharacterObject t) => t.IsSoldier && t.IsInfantry && t.Level == 26 && t.Culture == Settlement.CurrentSettlement.Culture), 2, true, 0, 0, true, -1);
-			this._FourbParty = zambo;
+            MobileParty riotParty = MBObjectManager.Instance.CreateObject<MobileParty>("town_encounter_riotfight_party");
+            riotParty.InitializeMobileParty(new TroopRoster(riotParty.Party), new TroopRoster(riotParty.Party), Settlement.CurrentSettlement.GatePosition, 1f, 0f);
+            riotParty.SetCustomName(new TextObject("Garrison assault"));
+            riotParty.MemberRoster.AddToCounts(Enumerable.FirstOrDefault<CharacterObject>(CharacterObject.All, (CharacterObject t) => t.IsSoldier && t.IsInfantry && t.Level == 16 && t.Culture == Settlement.CurrentSettlement.Culture), 6, true, 0, 0, true, -1);
+            riotParty.MemberRoster.AddToCounts(Enumerable.FirstOrDefault<CharacterObject>(CharacterObject.All, (CharacterObject t) => t.IsSoldier && t.IsInfantry && t.Level == 21 && t.Culture == Settlement.CurrentSettlement.Culture), 2, true, 0, 0, true, -1);
+            riotParty.MemberRoster.AddToCounts(Enumerable.FirstOrDefault<CharacterObject>(CharacterObject.All, (CharacterObject t) => t.IsSoldier && t.IsInfantry && t.Level == 26 && t.Culture == Settlement.CurrentSettlement.Culture), 2, true, 0, 0, true, -1);
+			this._FourbParty = riotParty;
 			
 			// So that it does not interfere with its game system but that it can be found by its event
-			zambo.IsVisible = false;
-            EnterSettlementAction.ApplyForParty(zambo, Settlement.CurrentSettlement);
-			return zambo;
+			riotParty.IsVisible = false;
+            EnterSettlementAction.ApplyForParty(riotParty, Settlement.CurrentSettlement);
+			return riotParty;
         }
 
 		private void PlotRiotFight()

@@ -19,8 +19,8 @@ namespace Fourberie
     {
        private void ExtoFight()
         {
-            MobileParty ExtoPa = CreateExtoParty();
-            if (ExtoPa.CurrentSettlement == null) { ExtoPa.CurrentSettlement = Settlement.CurrentSettlement; }
+            MobileParty extoParty = CreateExtoParty();
+            if (extoParty.CurrentSettlement == null) { extoParty.CurrentSettlement = Settlement.CurrentSettlement; }
             TroopCutCopy();
             PartyBase.MainParty.MemberRoster.RemoveIf(t => !t.Character.IsPlayerCharacter);
             _equipbckup = Hero.MainHero.CivilianEquipment.Clone();
@@ -66,7 +66,7 @@ namespace Fourberie
 
             }
 
-            PlayerEncounter.RestartPlayerEncounter(ExtoPa.Party, PartyBase.MainParty, false);
+            PlayerEncounter.RestartPlayerEncounter(extoParty.Party, PartyBase.MainParty, false);
             GameMenu.ActivateGameMenu("village_extosub2");
             _isReadyToBeFinalized = true;
             PlayerEncounter.Current.ForceAlleyFight = true;

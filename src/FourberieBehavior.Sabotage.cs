@@ -168,8 +168,8 @@ namespace Fourberie
 						Hero.MainHero.AddSkillXp(DefaultSkills.Roguery, 500f);
 						Hero.MainHero.AddSkillXp(DefaultSkills.Tactics, 500f);
 						bool isUnderMercenaryService = Hero.MainHero.Clan.IsUnderMercenaryService;
-						bool isMercenaryEmployer = Settlement.CurrentSettlement.MapFaction.IsAtWarWith(Hero.MainHero.MapFaction);
-						if (isUnderMercenaryService && isMercenaryEmployer)
+						bool isAtWar = Settlement.CurrentSettlement.MapFaction.IsAtWarWith(Hero.MainHero.MapFaction);
+						if (isUnderMercenaryService && isAtWar)
 						{
 							Hero.MainHero.Clan.Influence += 25f;
 						}

@@ -127,7 +127,7 @@ namespace Fourberie
             }, false, 1, false);
             campaignGameSystemStarter.AddGameMenu("town_fourberie", "{=FoMa02}Choose a fourberie.", args => { }, GameOverlays.MenuOverlayType.SettlementWithBoth, GameMenu.MenuFlags.None, null);
 
-            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_visitfourberie", "{=FoMa03}Reveal your good fortune", PlayerIsNotOwner2, _ =>
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_visitfourberie", "{=FoMa03}Reveal your good fortune", TradeCondition, _ =>
             {
                 int limitvil = 10;
                 if (_villainy < limitvil)
@@ -153,7 +153,7 @@ namespace Fourberie
                 }
             }, false, 1, false);
 
-            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_visitfourberie", "{=FoMa04}Heal your wounds", PlayerIsNotOwner2, _ =>
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "town_visitfourberie", "{=FoMa04}Heal your wounds", TradeCondition, _ =>
             {
                 int limitvil = 2;
                 if (_villainy < limitvil)
@@ -176,7 +176,7 @@ namespace Fourberie
                 }
             }, false, 1, false);
 
-            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "hideout_visitfourberie", "{=FoMa09}Recruit 5 minor faction type units", PlayerIsNotOwner3, _ =>
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "hideout_visitfourberie", "{=FoMa09}Recruit 5 minor faction type units", RecruitCondition, _ =>
             {
                 int limitvil = 2;
                 if (_villainy < limitvil)
@@ -203,7 +203,7 @@ namespace Fourberie
                 }
             }, false, 1, false);
 
-            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "hideout_visitfourberie", "{=FoMa10}Recruit 10 minor faction type units", PlayerIsNotOwner3, _ =>
+            campaignGameSystemStarter.AddGameMenuOption("town_backstreet", "hideout_visitfourberie", "{=FoMa10}Recruit 10 minor faction type units", RecruitCondition, _ =>
             {
                 int limitvil = 3;
                 if (_villainy < limitvil)
