@@ -13,8 +13,6 @@ namespace Fourberie
 	{
 		private void MenuSabotageF(CampaignGameStarter campaignGameSystemStarter)
 		{
-			// Type=town_outside, id=town_foodsabotage
-			// name = "{=FoSabo01}Foodstock sabotage"
 			campaignGameSystemStarter.AddGameMenuOption(
 				"town_outside",
 				"town_foodsabotage",
@@ -55,8 +53,6 @@ namespace Fourberie
 				})
 			);
 
-			// Type=town_outside, id=town_sapwall
-			// name = "{=FoSabo04}Sap the wall"
 			campaignGameSystemStarter.AddGameMenuOption(
 				"town_outside",
 				"town_sapwall",
@@ -97,8 +93,6 @@ namespace Fourberie
 				})
 			);
 
-			// Type=town_outside, id=town_poiswater
-			// name = "{=FoSabo05}Poison the water"
 			campaignGameSystemStarter.AddGameMenuOption(
 				"town_outside",
 				"town_poiswater",
