@@ -266,7 +266,7 @@ Settlement.CurrentSettlement.Party.PrisonRoster.Reset();
               PartyScreenManager.OpenScreenAsManageTroops(this._recruitparty);
         }
 
-        void MenuScam1F(CampaignGameStarter campaignGameSystemStarter)
+        void MenuScamF(CampaignGameStarter campaignGameSystemStarter)
         {
             campaignGameSystemStarter.AddGameMenuOption("town_fourberie", "town_visitscam", "{=FoSca01}Scam", ActionScam_cond, delegate (MenuCallbackArgs args)
             {

@@ -68,7 +68,7 @@ namespace Fourberie
         {
             this.MenuFourbF(campaignGameStarter);
             this.MenuHideF(campaignGameStarter);
-            this.MenuScam1F(campaignGameStarter);
+            this.MenuScamF(campaignGameStarter);
             this.MenuTributeF(campaignGameStarter);
             this.MenuExtortionF(campaignGameStarter);
             this.MenuRobF(campaignGameStarter);
