@@ -286,8 +286,8 @@ namespace Fourberie
                     if (isPlayerCompanion)
                     {
                         int skillValue = hero.GetSkillValue(TaleWorlds.Core.DefaultSkills.Roguery);
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)MBRandom.RandomInt(10, 100));
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)MBRandom.RandomInt(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, MBRandom.RandomInt(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, MBRandom.RandomInt(10, 100));
                         int prosperityShare = (int)settlement.Town.Prosperity / 100;
                         this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, prosperityShare, skillValue));
                     }
@@ -305,8 +305,8 @@ namespace Fourberie
                     if (isPlayerCompanion)
                     {
                         int skillValue = hero.GetSkillValue(TaleWorlds.Core.DefaultSkills.Roguery);
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, (float)MBRandom.RandomInt(10, 100));
-                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, (float)MBRandom.RandomInt(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Roguery, MBRandom.RandomInt(10, 100));
+                        hero.AddSkillXp(TaleWorlds.Core.DefaultSkills.Tactics, MBRandom.RandomInt(10, 100));
                         int prosperityShare = (int)settlement.Town.Prosperity / 100;
                         this._accounting.Add(new Tuple<Settlement, Hero, int, int>(settlement, hero, prosperityShare, skillValue));
                     }
